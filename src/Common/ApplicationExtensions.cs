@@ -67,7 +67,7 @@ namespace NORROVIO.ScoreCenter.Common
         /// ignored. Example: "#FF8000" gives R=255, G=128, B=0, alpha 255. A separate alpha string
         /// such as "80" gives A=128.
         /// </summary>
-        public static Color HexToColor(string hexColor, string alpha = null)
+        public static Color HexToColor(this string hexColor, string alpha = null)
         {
             hexColor = hexColor.Replace("#", string.Empty);
             byte a = 0, r = 0, g = 0, b = 0;
@@ -242,6 +242,19 @@ namespace NORROVIO.ScoreCenter.Common
                 action();
             };
             CompositionTarget.Rendering += handler;
+        }
+
+        public static void InvokeOnLayoutUpdated(this FrameworkElement element, Action action)
+        {
+            EventHandler handler = null;
+            // As above, the handler removes itself, so the action runs once, after the next
+            // layout pass.
+            handler = (sender, e) =>
+            {
+                element.LayoutUpdated -= handler;
+                action();
+            };
+            element.LayoutUpdated += handler;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace NORROVIO.ScoreCenter.Common
 
             _popup.IsOpen = true;
 
-            var transition = new BetterSwivelTransition { Mode = SwivelTransitionMode.In }.GetTransition(_border);
+            var transition = new BetterSwivelTransition { Mode = SwivelTransitionMode.ForwardIn }.GetTransition(_border);
 
             // Begin is handed to InvokeOnCompositionTargetRendering rather than called here, after
             // the popup has been opened.
@@ -77,7 +77,7 @@ namespace NORROVIO.ScoreCenter.Common
 
             _page.SupportedOrientations = _originalPageOrientations;
 
-            var transition = new BetterSwivelTransition { Mode = SwivelTransitionMode.Out }.GetTransition(_border);
+            var transition = new BetterSwivelTransition { Mode = SwivelTransitionMode.ForwardOut }.GetTransition(_border);
             // Teardown waits for the out transition to complete, so the popup stays visible while
             // it animates.
             transition.Completed += new EventHandler(FullScreenOutCompleted);

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
+using NORROVIO.ScoreCenter.Controls;
 
 namespace NORROVIO.ScoreCenter.Common
 {

@@ -1,6 +1,7 @@
 using NORROVIO.ScoreCenter.Common;
 using NORROVIO.ScoreCenter.Models;
 using System;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;

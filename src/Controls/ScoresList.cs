@@ -11,8 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using System.Windows.Shapes;
-using NORROVIO.Analytics;
-using NORROVIO.ScoreCenter.Commands;
 using NORROVIO.ScoreCenter.Common;
 using NORROVIO.ScoreCenter.Models;
 using NORROVIO.ScoreCenter.ViewModels;
@@ -556,7 +554,7 @@ namespace NORROVIO.ScoreCenter.Controls
 			_popup = new Popup();
 			_border = new Border { Height = 800, Width = _screenWidth };
 			_eventDetail = new EventDetail {Event = e, EventUri = uri, ChicletType = ChicletType};
-			var st = new BetterSwivelTransition { Mode = SwivelTransitionMode.FrontIn };
+			var st = new BetterSwivelTransition { Mode = SwivelTransitionMode.ForwardIn };
 
 			_transition = st.GetTransition(_border);
 			_border.Child = _eventDetail;
@@ -566,7 +564,7 @@ namespace NORROVIO.ScoreCenter.Controls
 		private void ClosePopup()
 		{
 			_eventDetail.Cancel();
-			var st = new BetterSwivelTransition { Mode = SwivelTransitionMode.FrontOut };
+			var st = new BetterSwivelTransition { Mode = SwivelTransitionMode.ForwardOut };
 
 			_transition = st.GetTransition(_border);
 			_transition.Completed += FullScreenOutCompleted;

@@ -203,7 +203,9 @@ namespace NORROVIO.ScoreCenter.Services
                 try
                 {
                     // obtain response object
-                    using (WebResponse response = webRequest.EndGetResponse(asyncResult))
+                    // Not disposed here: the reads below finish after this method returns, and
+                    // their callbacks dispose the stream.
+                    WebResponse response = webRequest.EndGetResponse(asyncResult);
                     {
                         //Pre-check of content length helps to avoid marshalling boundaries
                         if (response.ContentLength > MaxResponseBytes)

@@ -842,7 +842,7 @@ namespace NORROVIO.ScoreCenter.Views
 
             // In card mode the edit button opens the settings page; otherwise it loads the branch
             // settings feed and opens the settings selector once the card view has closed.
-            if( cardSelector.CurrentMode == CardSelectorMode.Cards )
+            if( cardSelector.CurrentMode == CardSelector.Mode.Cards )
             {
                 NavigateToSettings( false );
             }
