@@ -14,6 +14,8 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Device")]
+
 namespace System.Windows.Markup
 {
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
@@ -528,8 +530,47 @@ namespace System.Windows
         internal void RaiseExit() { Exit?.Invoke(this, EventArgs.Empty); }
     }
 
+    /// <summary>States from the template root's VisualStateGroups; going to one runs its storyboard.</summary>
     public static class VisualStateManager
     {
-        public static bool GoToState(Control control, string stateName, bool useTransitions) { return true; }
+        public static readonly DependencyProperty VisualStateGroupsProperty = DependencyProperty.RegisterAttached("VisualStateGroups", typeof(IList), typeof(VisualStateManager), new PropertyMetadata(null));
+
+        public static IList GetVisualStateGroups(FrameworkElement obj)
+        {
+            var groups = obj.GetValue(VisualStateGroupsProperty) as IList;
+            if (groups == null) obj.SetValue(VisualStateGroupsProperty, groups = new List<VisualStateGroup>());
+            return groups;
+        }
+
+        public static bool GoToState(Control control, string stateName, bool useTransitions)
+        {
+            var root = control.TemplateRoot;
+            if (root == null) return false;
+            foreach (VisualStateGroup group in GetVisualStateGroups(root))
+            {
+                var state = group.States.OfType<VisualState>().FirstOrDefault(s => s.Name == stateName);
+                if (state == null) continue;
+                if (group.CurrentState != null && group.CurrentState.Storyboard != null) group.CurrentState.Storyboard.Stop();
+                group.CurrentState = state;
+                if (state.Storyboard != null) { state.Storyboard.Owner = root; state.Storyboard.Begin(); }
+                return true;
+            }
+            return false;
+        }
+    }
+
+    [Markup.ContentProperty("States")]
+    public class VisualStateGroup : DependencyObject
+    {
+        public string Name { get; set; }
+        public IList States { get; } = new List<VisualState>();
+        public VisualState CurrentState { get; internal set; }
+    }
+
+    [Markup.ContentProperty("Storyboard")]
+    public class VisualState : DependencyObject
+    {
+        public string Name { get; set; }
+        public System.Windows.Media.Animation.Storyboard Storyboard { get; set; }
     }
 }

@@ -351,7 +351,7 @@ namespace System.Windows.Controls
             OnTemplateRootChanging();
             _appliedTemplate = template;
             _templateRoot = template != null ? template.Instantiate(this, out _templateNames) : null;
-            if (_templateRoot != null) AddVisualChild(_templateRoot, 0);
+            if (_templateRoot != null) { _templateRoot.NameScope = _templateNames; AddVisualChild(_templateRoot, 0); }
             OnTemplateRootChanged();
             OnApplyTemplate();
             return true;
@@ -465,6 +465,8 @@ namespace System.Windows.Controls
             base.OnPropertyChanged(e);
             if (e.Property == ContentProperty || e.Property == ContentTemplateProperty) Refresh();
         }
+
+        internal override void OnGoingLive() { OnApplyTemplate(); }
 
         internal void Refresh()
         {

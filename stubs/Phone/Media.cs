@@ -342,7 +342,7 @@ namespace System.Windows.Media.Animation
                 DependencyProperty dp;
                 target = Resolve(target, path, out dp);
                 if (target == null || dp == null || child.EndValue == null) continue;
-                target.SetAnimatedValue(dp, child.EndValue, false);
+                target.SetAnimatedValue(dp, System.Windows.Data.BindingExpression.Coerce(child.EndValue, dp.PropertyType), false);
                 _held.Add(new KeyValuePair<DependencyObject, DependencyProperty>(target, dp));
             }
             var run = ++_run;

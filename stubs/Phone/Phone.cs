@@ -611,8 +611,19 @@ namespace Microsoft.Phone.Controls
             if (e.Property != SelectedItemProperty && e.Property != IsFlatListProperty) Rebuild();
         }
 
+        private readonly List<System.Collections.Specialized.INotifyCollectionChanged> _observed = new List<System.Collections.Specialized.INotifyCollectionChanged>();
+
+        private void OnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { Rebuild(); }
+
         private void Rebuild()
         {
+            foreach (var o in _observed) o.CollectionChanged -= OnCollectionChanged;
+            _observed.Clear();
+            foreach (var o in new object[] { ItemsSource }.Concat(ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).OfType<System.Collections.Specialized.INotifyCollectionChanged>())
+            {
+                o.CollectionChanged += OnCollectionChanged;
+                _observed.Add(o);
+            }
             if (_panel == null) { _panel = new StackPanel(); AddVisualChild(_panel); }
             _panel.Children.Clear();
             ItemElements.Clear();

@@ -57,6 +57,7 @@ namespace System.Windows.Markup
     {
         private const string Presentation = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         private const string X = "http://schemas.microsoft.com/winfx/2006/xaml";
+        private const string Silverlight = "http://schemas.microsoft.com/client/2007";
         private static readonly string[] PresentationNamespaces =
         {
             "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Media",
@@ -141,6 +142,7 @@ namespace System.Windows.Markup
                 return t;
             }
             if (type == typeof(string)) return el.Value;
+            if (type.IsValueType && !el.HasElements) return ConvertValue(el.Value.Trim(), type);
             object obj;
             try { obj = Activator.CreateInstance(type); }
             catch (Exception ex) { throw new XamlParseException("Cannot create " + type.FullName, ex.InnerException ?? ex); }
@@ -198,7 +200,9 @@ namespace System.Windows.Markup
                 int dot = local.IndexOf('.');
                 if (dot > 0)
                 {
-                    SetPropertyElement(obj, type, local.Substring(dot + 1), child, ctx);
+                    var owner = ResolveType(XName.Get(local.Substring(0, dot), child.Name.NamespaceName), child);
+                    if (owner.IsAssignableFrom(type)) SetPropertyElement(obj, type, local.Substring(dot + 1), child, ctx);
+                    else SetAttachedPropertyElement((DependencyObject)obj, owner, local.Substring(dot + 1), child, ctx);
                     continue;
                 }
                 var created = Create(new XamlNode(child), ctx);
@@ -275,6 +279,21 @@ namespace System.Windows.Markup
             else throw new XamlParseException("No property " + propName + " on " + type.Name);
         }
 
+        /// <summary>An attached collection such as VisualStateManager.VisualStateGroups.</summary>
+        private static void SetAttachedPropertyElement(DependencyObject obj, Type owner, string propName, XElement child, XamlContext ctx)
+        {
+            var getter = owner.GetMethod("Get" + propName, BindingFlags.Public | BindingFlags.Static);
+            var current = getter?.Invoke(null, new object[] { obj }) as IList;
+            if (current != null)
+            {
+                foreach (var c in child.Elements()) current.Add(Create(new XamlNode(c), ctx));
+                return;
+            }
+            var dp = DependencyProperty.Find(owner, propName);
+            if (dp == null) throw new XamlParseException("No attached property " + owner.Name + "." + propName);
+            obj.SetValue(dp, Create(new XamlNode(child.Elements().First()), ctx));
+        }
+
         private static object Peek(XElement el)
         {
             var t = ResolveType(el.Name, el);
@@ -302,8 +321,8 @@ namespace System.Windows.Markup
         private static void SetName(object obj, string name, XamlContext ctx)
         {
             ctx.Names[name] = obj;
-            var fe = obj as FrameworkElement;
-            if (fe != null) fe.Name = name;
+            var p = obj.GetType().GetProperty("Name");
+            if (p != null && p.CanWrite && p.PropertyType == typeof(string)) p.SetValue(obj, name, null);
         }
 
         private static void SetMember(object obj, Type type, string name, string value, XElement el, XamlContext ctx)
@@ -558,7 +577,7 @@ namespace System.Windows.Markup
             {
                 IEnumerable<string> namespaces;
                 var ns = name.NamespaceName;
-                if (ns == Presentation || ns == "") namespaces = PresentationNamespaces;
+                if (ns == Presentation || ns == Silverlight || ns == "") namespaces = PresentationNamespaces;
                 else if (ns == X) namespaces = new[] { "System" };
                 else if (ns.StartsWith("clr-namespace:")) namespaces = new[] { ns.Substring("clr-namespace:".Length).Split(';')[0] };
                 else throw new XamlParseException("Unknown XAML namespace " + ns);

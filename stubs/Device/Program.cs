@@ -1,0 +1,42 @@
+// The Device's console: starts the app, prints its screen and takes one command a line.
+using System;
+
+namespace Device
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var host = new Host();
+            host.AskUser = message =>
+            {
+                Console.WriteLine(message);
+                Console.Write("ok or cancel? ");
+                var answer = Console.ReadLine();
+                return answer == null || !answer.Trim().Equals("cancel", StringComparison.OrdinalIgnoreCase);
+            };
+            host.Start();
+            int shown = 0;
+            Action print = () =>
+            {
+                for (; shown < host.Log.Count; shown++) Console.WriteLine(host.Log[shown]);
+            };
+            print();
+            Console.WriteLine(host.Screen());
+            Console.WriteLine("--");
+            string line;
+            while (!host.Ended && (line = Console.ReadLine()) != null)
+            {
+                if (line.Trim().Length == 0) continue;
+                string screen;
+                try { screen = host.Do(line); }
+                catch (Exception ex) { screen = "(" + ex.Message + ")"; }
+                print();
+                Console.WriteLine(screen);
+                Console.WriteLine("--");
+            }
+            if (!host.Ended) host.Quit();
+            return 0;
+        }
+    }
+}
