@@ -302,7 +302,7 @@ namespace Device
             if (image != null && image.Source != null)
             {
                 var uri = (image.Source as BitmapImage)?.UriSource ?? image.GetValue(NORROVIO.ScoreCenter.Common.ImageCache.UriSourceProperty) as Uri;
-                return "[image " + uri + "]";
+                return uri == null ? "[image]" : "[image " + uri + "]";
             }
             return null;
         }
