@@ -370,7 +370,7 @@ namespace NORROVIO.ScoreCenter.Controls
             this.IsOpen = true;
             // Items swivel in one after another; with 50 ms between them, the fourth container
             // starts at 150 ms.
-            var swivelTransition = new ListSwivelTransition { Mode = SwivelTransitionMode.ForwardIn };
+            var swivelTransition = new ListSwivelTransition { Mode = SwivelTransitionMode.BackwardIn };
 
             _transitions = new List<ITransition>();
             var delay = TimeSpan.Zero;

@@ -307,15 +307,15 @@ namespace Device
             return null;
         }
 
-        /// <summary>The shown element whose text is the given one (popups first, as they are on top).</summary>
+        /// <summary>The shown element whose text is the given one (the topmost: popups, then what is drawn last).</summary>
         private UIElement Find(string text)
         {
             foreach (var root in Roots().Reverse())
             {
-                foreach (var item in Visible(root).ToList())
+                foreach (var item in Visible(root).Reverse().ToList())
                 {
                     var pivotLine = item.Key as TextBlock;
-                    if (pivotLine != null && pivotLine.Text.StartsWith("< ") && item.Key.VisualParent == null)
+                    if (pivotLine != null && (pivotLine.Text ?? "").StartsWith("< ") && item.Key.VisualParent == null)
                     {
                         var pivot = Descendants(root).OfType<Pivot>().FirstOrDefault(p => Shown(p) && p.Containers.OfType<PivotItem>().Any(pi => Same(pi.Header?.ToString(), text)));
                         if (pivot != null)

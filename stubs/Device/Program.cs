@@ -30,7 +30,7 @@ namespace Device
                 if (line.Trim().Length == 0) continue;
                 string screen;
                 try { screen = host.Do(line); }
-                catch (Exception ex) { screen = "(" + ex.Message + ")"; }
+                catch (Exception ex) { screen = "(" + ex.Message + ")"; Console.Error.WriteLine(ex); }
                 print();
                 Console.WriteLine(screen);
                 Console.WriteLine("--");

@@ -1,0 +1,86 @@
+using System.IO.IsolatedStorage;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Loader;
+using Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ScoreCenter.Tests
+{
+    /// <summary>
+    /// The app on the Device, against its own Server. Each app runs in its own load context, so
+    /// its static state is new, as in a new process; requests made by its threads and timers go
+    /// to its own Server through the proxy.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        private static readonly AsyncLocal<IWebProxy> CurrentProxy = new AsyncLocal<IWebProxy>();
+        private readonly dynamic _host;
+
+        static Phone() { WebRequest.DefaultWebProxy = new FlowingProxy(); }
+
+        public FeedServer Server { get; }
+
+        /// <param name="server">The Server of an earlier launch, to launch again against it.</param>
+        /// <param name="keepStorage">Keep isolated storage from the earlier launch.</param>
+        public Phone(FeedServer server = null, bool keepStorage = false, bool start = true)
+        {
+            if (!keepStorage)
+            {
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    foreach (var d in store.GetDirectoryNames()) DeleteDirectory(store, d);
+                    foreach (var f in store.GetFileNames()) store.DeleteFile(f);
+                }
+            }
+            Server = server ?? NewServer();
+            CurrentProxy.Value = new WebProxy("http://127.0.0.1:" + Server.Port);
+            var context = new AppContext();
+            _host = Activator.CreateInstance(context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("Device.Host"));
+            _host.Quiet = TimeSpan.FromMilliseconds(400);
+            if (start) _host.Start();
+        }
+
+        public static FeedServer NewServer()
+        {
+            var server = new FeedServer(Path.Combine(System.AppContext.BaseDirectory, "data"));
+            server.Start(0);
+            return server;
+        }
+
+        public string Do(string command) { return _host.Do(command); }
+        public string Screen { get { return _host.Screen(); } }
+        public List<string> Log { get { return _host.Log; } }
+        public Queue<bool> Answers { get { return _host.Answers; } }
+        public bool Ended { get { return _host.Ended; } }
+        public dynamic Host { get { return _host; } }
+
+        /// <summary>Leaves the app as the user does when done (Closing, settings saved).</summary>
+        public void Dispose() { _host.Quit(); }
+
+        private static void DeleteDirectory(IsolatedStorageFile store, string dir)
+        {
+            foreach (var d in store.GetDirectoryNames(dir + "/*")) DeleteDirectory(store, dir + "/" + d);
+            foreach (var f in store.GetFileNames(dir + "/*")) store.DeleteFile(dir + "/" + f);
+            store.DeleteDirectory(dir);
+        }
+
+        private class AppContext : AssemblyLoadContext
+        {
+            private static readonly string[] Own = { "Device", "ScoreCenter", "Microsoft.Phone" };
+            protected override Assembly Load(AssemblyName name)
+            {
+                return Own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(System.AppContext.BaseDirectory, name.Name + ".dll")) : null;
+            }
+        }
+
+        private class FlowingProxy : IWebProxy
+        {
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return CurrentProxy.Value.GetProxy(destination); }
+            public bool IsBypassed(Uri host) { return CurrentProxy.Value == null; }
+        }
+    }
+}
