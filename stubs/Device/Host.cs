@@ -128,7 +128,7 @@ namespace Device
         {
             var button = AppBarButtons().FirstOrDefault(b => Same(b.Text, text));
             if (button != null) { button.PerformClick(); Settle(); return; }
-            var hit = Find(text);
+            var hit = Find(text, true);
             foreach (var e in Ancestors(hit))
             {
                 var ge = new System.Windows.Input.GestureEventArgs { OriginalSource = hit };
@@ -308,7 +308,23 @@ namespace Device
         }
 
         /// <summary>The shown element whose text is the given one (the topmost: popups, then what is drawn last).</summary>
-        private UIElement Find(string text)
+        private UIElement Find(string text, bool tappable = false)
+        {
+            var all = FindAll(text).ToList();
+            var hit = tappable ? all.FirstOrDefault(Tappable) ?? all.FirstOrDefault() : all.FirstOrDefault();
+            if (hit == null) throw new InvalidOperationException("Nothing shows '" + text + "'");
+            return hit;
+        }
+
+        /// <summary>Whether a finger on the element reaches something that acts on a tap.</summary>
+        private static bool Tappable(UIElement hit)
+        {
+            return Ancestors(hit).Any(e => e is ButtonBase || e is MenuItem || e is ToggleSwitch || e is PivotHeader || e.HasTapHandler
+                || e.GetValue(GestureService.GestureListenerProperty) is GestureListener l && l.HasTap
+                || e is FrameworkElement fe && (fe.VisualParent?.VisualParent is Selector || Ancestors(e).OfType<LongListSelector>().Any(x => x.ItemElements.Any(kv => kv.Key == e))));
+        }
+
+        private IEnumerable<UIElement> FindAll(string text)
         {
             foreach (var root in Roots().Reverse())
             {
@@ -321,15 +337,14 @@ namespace Device
                         if (pivot != null)
                         {
                             var index = pivot.Containers.OfType<PivotItem>().ToList().FindIndex(pi => Same(pi.Header?.ToString(), text));
-                            return new PivotHeaderHit(pivot, index, text);
+                            yield return new PivotHeaderHit(pivot, index, text);
                         }
                         continue;
                     }
                     var shown = TextOf(item.Key);
-                    if (shown != null && (Same(shown, text) || Same((item.Key as ToggleSwitch)?.Header?.ToString(), text))) return item.Key;
+                    if (shown != null && (Same(shown, text) || Same((item.Key as ToggleSwitch)?.Header?.ToString(), text))) yield return item.Key;
                 }
             }
-            throw new InvalidOperationException("Nothing shows '" + text + "'");
         }
 
         /// <summary>A tap on a pivot header: the pivot is its only ancestor.</summary>

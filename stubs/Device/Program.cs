@@ -8,19 +8,19 @@ namespace Device
         public static int Main(string[] args)
         {
             var host = new Host();
-            host.AskUser = message =>
-            {
-                Console.WriteLine(message);
-                Console.Write("ok or cancel? ");
-                var answer = Console.ReadLine();
-                return answer == null || !answer.Trim().Equals("cancel", StringComparison.OrdinalIgnoreCase);
-            };
-            host.Start();
             int shown = 0;
             Action print = () =>
             {
                 for (; shown < host.Log.Count; shown++) Console.WriteLine(host.Log[shown]);
             };
+            host.AskUser = message =>
+            {
+                print();
+                Console.Write("ok or cancel? ");
+                var answer = Console.ReadLine();
+                return answer == null || !answer.Trim().Equals("cancel", StringComparison.OrdinalIgnoreCase);
+            };
+            host.Start();
             print();
             Console.WriteLine(host.Screen());
             Console.WriteLine("--");

@@ -92,6 +92,7 @@ namespace System.Windows
         internal virtual void OnGoingLive() { }
 
         internal bool RaiseTap(GestureEventArgs e) { Tap?.Invoke(this, e); return Tap != null; }
+        internal bool HasTapHandler { get { return Tap != null; } }
         internal bool RaiseHold(GestureEventArgs e) { Hold?.Invoke(this, e); return Hold != null; }
         internal void RaiseMouseUp(MouseButtonEventArgs e) { MouseLeftButtonDown?.Invoke(this, e); MouseLeftButtonUp?.Invoke(this, e); }
 

@@ -182,6 +182,8 @@ namespace System.Windows.Markup
                 }
                 if (name == "TargetType" && (style != null)) continue;
                 if (name == "Name" && fe != null) { SetName(obj, a.Value, ctx); continue; }
+                // An attached property from another namespace names its owner with a prefix.
+                if (a.Name.Namespace != XNamespace.None) name = el.GetPrefixOfNamespace(a.Name.Namespace) + ":" + name;
                 SetMember(obj, type, name, a.Value, el, ctx);
             }
 
