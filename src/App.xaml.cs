@@ -54,6 +54,14 @@ namespace NORROVIO.ScoreCenter
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
             ShellViewModel.Instance.Load(true);
+            // The report saved by a crash is offered once the first page is shown.
+            NavigatedEventHandler reportErrors = null;
+            reportErrors = (s, args) =>
+            {
+                RootFrame.Navigated -= reportErrors;
+                RootFrame.Dispatcher.BeginInvoke(CrashHandler.ReportErrors);
+            };
+            RootFrame.Navigated += reportErrors;
         }
 
         private void Application_Activated(object sender, ActivatedEventArgs e)

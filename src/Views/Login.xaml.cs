@@ -99,7 +99,7 @@ namespace NORROVIO.ScoreCenter.Views
             // Both "title" and "uri" must be in the query string; the indexer throws when either
             // is absent.
             txtTitle.Text = NavigationContext.QueryString["title"];
-            ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Relative));
+            ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Absolute));
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace NORROVIO.ScoreCenter.Views
             else
             {
                 ShellViewModel.Instance.Settings.Refresh();
-                ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Relative));
+                ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Absolute));
             }
         }
         
@@ -308,9 +308,9 @@ namespace NORROVIO.ScoreCenter.Views
         private void OpenWebView(string uriString)
         {
             Uri uri;
-            // Only relative URIs are accepted, and a link is ignored while a browser task is
+            // Only absolute URIs are accepted, and a link is ignored while a browser task is
             // already open.
-            if (!string.IsNullOrEmpty(uriString) && !_isWebTaskOpen && Uri.TryCreate(uriString, UriKind.Relative, out uri))
+            if (!string.IsNullOrEmpty(uriString) && !_isWebTaskOpen && Uri.TryCreate(uriString, UriKind.Absolute, out uri))
             {
                 InternalWebBrowserTask browser = new InternalWebBrowserTask();
                 browser.URL = uri;
@@ -327,7 +327,7 @@ namespace NORROVIO.ScoreCenter.Views
         /// <param name="e">Args related to the event</param>
         private void LoadingIndicator_Tap(object sender, EventArgs e)
         {
-            ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Relative));
+            ShellViewModel.Instance.Settings.LoadLoginFeed(new Uri(NavigationContext.QueryString["uri"], UriKind.Absolute));
             // Cleared after the reload request is issued.
             LoadingIndicator.ErrorMessage = string.Empty;
         }

@@ -39,7 +39,12 @@ namespace Device
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
             Microsoft.Phone.Info.DeviceExtendedProperties.Set("DeviceUniqueId", Encoding.ASCII.GetBytes("device-0001"));
-            Microsoft.Phone.Tasks.Launched.Shown += what => Log.Add("[launched] " + what);
+            Microsoft.Phone.Tasks.Launched.Shown += what =>
+            {
+                // The launched task takes the screen; the user then comes back to the page.
+                Log.Add("[launched] " + what);
+                Deployment.Current.Dispatcher.BeginInvoke(() => Frame.ReturnFromLauncher());
+            };
             MessageBox.Answer = (text, caption, cancel) =>
             {
                 var message = "[message] " + caption + (caption.Length > 0 && text.Length > 0 ? ": " : "") + text;

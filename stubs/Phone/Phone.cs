@@ -198,6 +198,17 @@ namespace Microsoft.Phone.Controls
             (Content as PhoneApplicationPage)?.RaiseNavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")));
         }
 
+        /// <summary>The user comes back from a launcher: the page is navigated to again.</summary>
+        internal void ReturnFromLauncher()
+        {
+            var page = Content as PhoneApplicationPage;
+            if (page == null) return;
+            LeaveApp();
+            var e = new NavigationEventArgs(page, CurrentSource, NavigationMode.Back);
+            Navigated?.Invoke(this, e);
+            page.RaiseNavigatedTo(e);
+        }
+
         internal void RaiseObscured(bool obscured)
         {
             if (obscured) Obscured?.Invoke(this, new ObscuredEventArgs()); else Unobscured?.Invoke(this, EventArgs.Empty);
