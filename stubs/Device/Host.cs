@@ -164,7 +164,8 @@ namespace Device
             foreach (var e in Ancestors(hit))
             {
                 e.RaiseHold(new System.Windows.Input.GestureEventArgs { OriginalSource = hit });
-                var menu = ContextMenuService.GetContextMenu(e);
+                // The row under the finger: the element or what lies beneath it in the same panel.
+                var menu = new[] { e }.Concat(e.VisualChildren).Select(ContextMenuService.GetContextMenu).FirstOrDefault(m => m != null);
                 if (menu != null) { menu.Open(); return; }
                 var listener = e.GetValue(GestureService.GestureListenerProperty) as GestureListener;
                 listener?.RaiseHold(e);
@@ -285,12 +286,14 @@ namespace Device
                 if (selected != null) foreach (var v in Visible(selected)) yield return v;
                 yield break;
             }
-            if (e is TextBlock || e is TextBox || e is PasswordBox || e is Image || e is WebBrowser || e is MediaElement || e is ToggleSwitch || e is CheckBox)
+            if (e is TextBlock || e is TextBox || e is PasswordBox || e is Image || e is WebBrowser || e is MediaElement || e is ToggleSwitch || e is CheckBox || e is MenuItem)
             {
                 yield return new KeyValuePair<UIElement, string>(e, null);
                 if (!(e is CheckBox)) yield break;
             }
-            foreach (var c in e.VisualChildren) foreach (var v in Visible(c)) yield return v;
+            // A grid shows its children row by row.
+            var children = e is Grid ? e.VisualChildren.OrderBy(c => c is FrameworkElement f ? Grid.GetRow(f) : 0).ToList() : e.VisualChildren.ToList();
+            foreach (var c in children) foreach (var v in Visible(c)) yield return v;
         }
 
         private static string TextOf(UIElement e)
@@ -300,6 +303,7 @@ namespace Device
             if (e is TextBox) return "[" + ((TextBox)e).Name + ": " + ((TextBox)e).Text + "]";
             if (e is PasswordBox) return "[" + ((PasswordBox)e).Name + ": " + new string('*', ((PasswordBox)e).Password.Length) + "]";
             if (e is WebBrowser) return ((WebBrowser)e).Shown;
+            if (e is MenuItem) return ((MenuItem)e).Header?.ToString();
             if (e is MediaElement) return "[media " + ((MediaElement)e).Source + " " + ((MediaElement)e).CurrentState + "]";
             if (e is ToggleSwitch) return (((ToggleSwitch)e).IsChecked == true ? "[on] " : "[off] ") + ((ToggleSwitch)e).Header;
             if (e is CheckBox) return ((CheckBox)e).IsChecked == true ? "[x]" : "[ ]";
