@@ -112,6 +112,8 @@ namespace NORROVIO.ScoreCenter.Common
                             // The stream is saved before it is decoded into the bitmap, so a later
                             // offline load finds the file even if the bitmap fails to open.
                             IsolatedStorageFile.GetUserStoreForApplication().SaveStream("Images", filename, imageStream);
+                            // Saving read the stream to its end; the bitmap reads it again from the start.
+                            imageStream.Seek(0, SeekOrigin.Begin);
 
                             // The download callback may run off the UI thread, and BitmapImage and
                             // Image.Source may only be touched on the dispatcher.

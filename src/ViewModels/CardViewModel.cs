@@ -641,6 +641,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
             }
             set
             {
+                ScoresError = string.Empty;
                 _scoreFeed = value;
                 if (_scoreFeed != null)
                 {

@@ -308,7 +308,7 @@ namespace Device
             if (e is ToggleSwitch) return (((ToggleSwitch)e).IsChecked == true ? "[on] " : "[off] ") + ((ToggleSwitch)e).Header;
             if (e is CheckBox) return ((CheckBox)e).IsChecked == true ? "[x]" : "[ ]";
             var image = e as Image;
-            if (image != null && image.Source != null)
+            if (image != null && (image.Source as BitmapSource)?.Opened == true)
             {
                 var uri = (image.Source as BitmapImage)?.UriSource ?? image.GetValue(NORROVIO.ScoreCenter.Common.ImageCache.UriSourceProperty) as Uri;
                 return uri == null ? "[image]" : "[image " + uri + "]";

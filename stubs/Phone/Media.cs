@@ -195,6 +195,8 @@ namespace System.Windows.Media.Imaging
         }
 
         internal byte[] Bytes { get; private set; }
+        /// <summary>Whether the image opened (null while it loads).</summary>
+        internal bool? Opened { get { return _ready; } }
 
         internal void Ready(bool ok)
         {

@@ -794,7 +794,8 @@ namespace Microsoft.Phone.Tasks
     public class WebBrowserTask
     {
         public Uri Uri { get; set; }
-        public string URL { get { return Uri?.OriginalString; } set { Uri = new Uri(value, UriKind.RelativeOrAbsolute); } }
+        /// <summary>The escaped address, as the phone's task took it.</summary>
+        public string URL { get { return Uri?.OriginalString; } set { Uri = new Uri(Uri.UnescapeDataString(value), UriKind.RelativeOrAbsolute); } }
         public void Show() { Launched.Show("browser " + Uri); }
     }
 
