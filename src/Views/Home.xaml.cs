@@ -90,6 +90,11 @@ namespace NORROVIO.ScoreCenter.Views
             {
                 DataContext = ShellViewModel.Instance;
                 ShellViewModel.Instance.PropertyChanged += ShellViewModelPropertyChanged;
+                // A start-up failure reported before this page loaded is shown as well.
+                if( ShellViewModel.Instance.StartupError )
+                {
+                    startupError.Visibility = Visibility.Visible;
+                }
 
                 // Pause refreshes while the root frame is obscured
                 var rootFrame = (PhoneApplicationFrame)Application.Current.RootVisual;

@@ -26,6 +26,8 @@ namespace Device
         public Queue<bool> Answers { get; } = new Queue<bool>();
         /// <summary>Asked when a message box has no queued answer (the console reads one).</summary>
         public Func<string, bool> AskUser { get; set; }
+        /// <summary>What the app sent to Omniture: "pageName hier1 prop35" per track().</summary>
+        public List<string> Tracked { get; } = new List<string>();
         public Application App { get; private set; }
         public PhoneApplicationFrame Frame { get; private set; }
         public bool Ended { get; private set; }
@@ -52,6 +54,7 @@ namespace Device
                 bool ok = Answers.Count > 0 ? Answers.Dequeue() : AskUser == null || AskUser(message);
                 return ok || !cancel ? MessageBoxResult.OK : MessageBoxResult.Cancel;
             };
+            com.omniture.AppMeasurement.Tracked += m => Tracked.Add(m.pageName + " " + m.hier1 + " " + m.prop35);
             Deployment.Current.Dispatcher.RunPending();
             System.Windows.Threading.Dispatcher.PassCompleted += (s, e) => AfterPass();
 
@@ -222,6 +225,13 @@ namespace Device
             var state = Page?.State;
             _service.RaiseActivated();
             Frame.Restore(state ?? new Dictionary<string, object>());
+            Settle();
+        }
+
+        /// <summary>A fault in a dispatched call, as the app's own faults arrive on the phone.</summary>
+        public void Fault(string message)
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() => { throw new InvalidOperationException(message); });
             Settle();
         }
 

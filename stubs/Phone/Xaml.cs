@@ -583,8 +583,10 @@ namespace System.Windows.Markup
                 else if (ns == X) namespaces = new[] { "System" };
                 else if (ns.StartsWith("clr-namespace:")) namespaces = new[] { ns.Substring("clr-namespace:".Length).Split(';')[0] };
                 else throw new XamlParseException("Unknown XAML namespace " + ns);
+                // This load context's own assemblies first (a host may load the app more than once).
+                var own = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(XamlLoader).Assembly).Assemblies;
                 foreach (var n in namespaces)
-                    foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                    foreach (var asm in own.Concat(AppDomain.CurrentDomain.GetAssemblies()))
                     {
                         var t = asm.GetType(n + "." + local, false);
                         if (t != null) return t;

@@ -44,12 +44,15 @@ namespace Server
         /// <summary>Addresses (or parts of them) that fail with 500 while listed, as a broken server would.</summary>
         public HashSet<string> Failing { get; } = new HashSet<string>();
         public int Port { get; private set; }
+        /// <summary>When the app's image cache was last invalidated.</summary>
+        public string ChicletCacheVersion { get; set; }
         private int _liveTicks;
 
         public FeedServer(string dataDir)
         {
             _data = dataDir;
             foreach (var a in Json("alerts.json")) Alerts[(string)a["id"]] = (bool)a["on"];
+            ChicletCacheVersion = (string)Json("misc.json")["chicletCacheVersion"];
         }
 
         private JToken Json(string file) { return JToken.Parse(File.ReadAllText(Path.Combine(_data, file))); }
@@ -188,7 +191,7 @@ namespace Server
                         {
                             ["showTopEvents"] = false,
                             ["favoritesModified"] = FavoritesModified.ToString("s", CultureInfo.InvariantCulture),
-                            ["chicletCacheVersion"] = (string)Json("misc.json")["chicletCacheVersion"]
+                            ["chicletCacheVersion"] = ChicletCacheVersion
                         });
                     case "bottomline": return BottomLine();
                     case "dyk": return JsonReply(new JObject { ["splashscreen"] = new JObject { ["didYouKnow"] = new JObject { ["text"] = Json("misc.json")["didYouKnow"] } } });

@@ -51,6 +51,11 @@ namespace ScoreCenter.Tests
         }
 
         public string Do(string command) { return _host.Do(command); }
+        /// <summary>Runs the commands in turn and returns the last screen.</summary>
+        public string Do(params string[] commands) { return commands.Select(c => Do(c)).Last(); }
+        /// <summary>The requests the Server got whose address contains the text.</summary>
+        public List<string> Sent(string part) { return Server.Requests.Where(r => r.Contains(part)).ToList(); }
+        public List<string> Tracked { get { return _host.Tracked; } }
         public string Screen { get { return _host.Screen(); } }
         public List<string> Log { get { return _host.Log; } }
         public Queue<bool> Answers { get { return _host.Answers; } }

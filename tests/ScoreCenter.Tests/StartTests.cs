@@ -1,3 +1,5 @@
+using System.IO.IsolatedStorage;
+using Server;
 using Xunit;
 
 namespace ScoreCenter.Tests
@@ -12,8 +14,79 @@ namespace ScoreCenter.Tests
             {
                 Assert.Contains("My Teams", phone.Screen);
                 Assert.Contains("Add teams", phone.Screen);
-                Assert.Contains("GET http://m.scores.example/mobile/apps/sc/shellv2?version=2.0.0", string.Join("\n", phone.Server.Requests));
+                Assert.Single(phone.Sent("/shellv2?version=2.0.0&ticks="));
             }
+        }
+
+        [Fact]
+        public void WithoutTheServerHomeShowsTheStartupError()
+        {
+            var server = Phone.NewServer();
+            server.Dispose();
+            using (var phone = new Phone(server))
+            {
+                Assert.Contains("Unable to start.", phone.Screen);
+                Assert.DoesNotContain("Add teams", phone.Screen);
+            }
+        }
+
+        // Quit raises Closing, which saves the settings: the dismissed help splash stays dismissed.
+        [Fact]
+        public void HelpSplashIsDismissedOnceAndKeptAcrossLaunches()
+        {
+            FeedServer server;
+            using (var phone = new Phone())
+            {
+                server = phone.Server;
+                Assert.Contains("Tap to dismiss", phone.Screen);
+                Assert.DoesNotContain("Tap to dismiss", phone.Do("tap Tap to dismiss"));
+            }
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                Assert.True(store.FileExists("app.settings"));
+            using (var phone = new Phone(server, keepStorage: true))
+                Assert.DoesNotContain("Tap to dismiss", phone.Screen);
+        }
+
+        // A second launch shows the saved shell feed after the startup check; it fetches the shell
+        // feed again only once favourites have changed since.
+        [Fact]
+        public void NextLaunchUsesTheSavedShellFeedUntilFavouritesChange()
+        {
+            var server = Phone.NewServer();
+            using (new Phone(server)) { }
+            using (var phone = new Phone(server, keepStorage: true))
+            {
+                Assert.Contains("Add teams", phone.Screen);
+                Assert.Single(phone.Sent("/startupCheckURL"));
+                Assert.Single(phone.Sent("/shellv2"));
+            }
+            server.Handle("GET", new Uri("http://m.scores.example/mobile/apps/sc/settings/add?type=team&sportAbbrev=nfl&objectId=17"), new Dictionary<string, string>(), "");
+            using (var phone = new Phone(server, keepStorage: true))
+            {
+                Assert.Equal(2, phone.Sent("/shellv2").Count);
+                Assert.Contains("< *scores* | news >", phone.Screen);
+            }
+        }
+
+        // An unhandled exception saves a crash report; the next launch offers it once, and OK
+        // opens an e-mail holding it.
+        [Fact]
+        public void CrashReportIsOfferedOnceOnTheNextLaunch()
+        {
+            var server = Phone.NewServer();
+            using (var phone = new Phone(server))
+            {
+                phone.Host.Fault("boom in the app");
+                Assert.True(phone.Ended);
+            }
+            using (var phone = new Phone(server, keepStorage: true))
+            {
+                Assert.Contains("[message] The previous session crashed. Send error detail?", phone.Log);
+                var mail = phone.Log.Single(l => l.StartsWith("[launched] e-mail"));
+                Assert.Contains("boom in the app", mail);
+            }
+            using (var phone = new Phone(server, keepStorage: true))
+                Assert.DoesNotContain(phone.Log, l => l.Contains("crashed"));
         }
     }
 }
