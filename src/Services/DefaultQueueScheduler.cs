@@ -99,11 +99,10 @@ namespace NORROVIO.ScoreCenter.Services
 
         public void Cancel(QueueRequest request)
         {
-            lock (this.syncRoot)
-            {
-                // Only flags the request; it is removed later by TryDequeue or by the head purge.
-                request.Cancel();
-            }
+            // Only flags the request; it is removed later by TryDequeue or by the head purge.
+            // Not under the lock: aborting an active request can complete it on this thread, and
+            // the completion takes the queue's lock, which the queue holds while it asks here.
+            request.Cancel();
         }
 
         public bool TryChangePriority(ref QueueRequest request, QueuePriority newPriority)

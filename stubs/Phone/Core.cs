@@ -71,6 +71,14 @@ namespace System.Windows.Threading
 
         private bool _queueIsEmpty() { lock (_lock) return _queue.Count == 0; }
 
+        /// <summary>Downloads in flight for images and the browser, which a settling host waits for.</summary>
+        internal static int Busy;
+        internal static void Track(System.Threading.Tasks.Task task)
+        {
+            Interlocked.Increment(ref Busy);
+            task.ContinueWith(t => Interlocked.Decrement(ref Busy));
+        }
+
         /// <summary>Runs the queue for the given time, waking as work arrives from other threads.</summary>
         public void RunFor(TimeSpan time)
         {
@@ -91,7 +99,7 @@ namespace System.Windows.Threading
             var idleSince = DateTime.UtcNow;
             while (DateTime.UtcNow < end)
             {
-                if (RunPending()) idleSince = DateTime.UtcNow;
+                if (RunPending() || Busy > 0) idleSince = DateTime.UtcNow;
                 else if (DateTime.UtcNow - idleSince >= quiet) return;
                 _signal.WaitOne(20);
             }

@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using Dispatcher = System.Windows.Threading.Dispatcher;
 
 namespace System.Windows.Media
 {
@@ -234,7 +235,7 @@ namespace System.Windows.Media.Imaging
                 _uriSource = value;
                 if (value == null) return;
                 if (!value.IsAbsoluteUri) { Ready(true); return; }
-                Task.Run(() =>
+                Dispatcher.Track(Task.Run(() =>
                 {
                     try
                     {
@@ -249,7 +250,7 @@ namespace System.Windows.Media.Imaging
                         }
                     }
                     catch (Exception) { Deployment.Current.Dispatcher.BeginInvoke(() => Ready(false)); }
-                });
+                }));
             }
         }
 

@@ -362,7 +362,7 @@ namespace Microsoft.Phone.Controls
         {
             _source = uri;
             Navigating?.Invoke(this, new NavigatingEventArgs(uri));
-            System.Threading.Tasks.Task.Run(() =>
+            System.Windows.Threading.Dispatcher.Track(System.Threading.Tasks.Task.Run(() =>
             {
                 string html;
                 bool ok = true;
@@ -373,7 +373,7 @@ namespace Microsoft.Phone.Controls
                 }
                 catch (Exception ex) { html = ex.Message; ok = false; }
                 Dispatcher.BeginInvoke(() => Loaded(uri, html, ok));
-            });
+            }));
         }
 
         public void NavigateToString(string html)

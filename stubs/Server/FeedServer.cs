@@ -190,7 +190,7 @@ namespace Server
                         return JsonReply(new JObject
                         {
                             ["showTopEvents"] = false,
-                            ["favoritesModified"] = FavoritesModified.ToString("s", CultureInfo.InvariantCulture),
+                            ["favoritesModified"] = FavoritesModified.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture),
                             ["chicletCacheVersion"] = ChicletCacheVersion
                         });
                     case "bottomline": return BottomLine();

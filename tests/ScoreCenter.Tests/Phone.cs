@@ -16,8 +16,10 @@ namespace ScoreCenter.Tests
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        private static readonly AsyncLocal<IWebProxy> CurrentProxy = new AsyncLocal<IWebProxy>();
+        private static readonly AsyncLocal<AppProxy> CurrentProxy = new AsyncLocal<AppProxy>();
+        private readonly AppProxy _proxy;
         private readonly dynamic _host;
+        private readonly bool _ownServer;
 
         static Phone() { WebRequest.DefaultWebProxy = new FlowingProxy(); }
 
@@ -35,8 +37,9 @@ namespace ScoreCenter.Tests
                     foreach (var f in store.GetFileNames()) store.DeleteFile(f);
                 }
             }
+            _ownServer = server == null;
             Server = server ?? NewServer();
-            CurrentProxy.Value = new WebProxy("http://127.0.0.1:" + Server.Port);
+            CurrentProxy.Value = _proxy = new AppProxy { Server = new Uri("http://127.0.0.1:" + Server.Port) };
             var context = new AppContext();
             _host = Activator.CreateInstance(context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("Device.Host"));
             _host.Quiet = TimeSpan.FromMilliseconds(400);
@@ -52,7 +55,12 @@ namespace ScoreCenter.Tests
 
         public string Do(string command) { return _host.Do(command); }
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
-        public string Do(params string[] commands) { return commands.Select(c => Do(c)).Last(); }
+        public string Do(params string[] commands)
+        {
+            string screen = null;
+            foreach (var c in commands) screen = Do(c);
+            return screen;
+        }
         /// <summary>The requests the Server got whose address contains the text.</summary>
         public List<string> Sent(string part) { return Server.Requests.Where(r => r.Contains(part)).ToList(); }
         public List<string> Tracked { get { return _host.Tracked; } }
@@ -63,7 +71,13 @@ namespace ScoreCenter.Tests
         public dynamic Host { get { return _host; } }
 
         /// <summary>Leaves the app as the user does when done (Closing, settings saved).</summary>
-        public void Dispose() { _host.Quit(); }
+        public void Dispose()
+        {
+            _host.Quit();
+            // The app has ended, as its process would: its timers reach no server any more.
+            _proxy.Server = new Uri("http://127.0.0.1:9");
+            if (_ownServer) Server.Dispose();
+        }
 
         private static void DeleteDirectory(IsolatedStorageFile store, string dir)
         {
@@ -81,11 +95,14 @@ namespace ScoreCenter.Tests
             }
         }
 
+        /// <summary>Each app's requests go through the proxy set up where it started.</summary>
         private class FlowingProxy : IWebProxy
         {
             public ICredentials Credentials { get; set; }
-            public Uri GetProxy(Uri destination) { return CurrentProxy.Value.GetProxy(destination); }
+            public Uri GetProxy(Uri destination) { return CurrentProxy.Value.Server; }
             public bool IsBypassed(Uri host) { return CurrentProxy.Value == null; }
         }
+
+        private class AppProxy { public Uri Server; }
     }
 }

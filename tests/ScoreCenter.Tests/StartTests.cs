@@ -34,10 +34,9 @@ namespace ScoreCenter.Tests
         [Fact]
         public void HelpSplashIsDismissedOnceAndKeptAcrossLaunches()
         {
-            FeedServer server;
-            using (var phone = new Phone())
+            var server = Phone.NewServer();
+            using (var phone = new Phone(server))
             {
-                server = phone.Server;
                 Assert.Contains("Tap to dismiss", phone.Screen);
                 Assert.DoesNotContain("Tap to dismiss", phone.Do("tap Tap to dismiss"));
             }

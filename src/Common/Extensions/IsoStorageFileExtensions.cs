@@ -105,7 +105,7 @@ namespace NORROVIO.ScoreCenter.Common.Extensions
                 if (userFile.DirectoryExists(directory))
                 {
                     // Only files are deleted; subdirectories and the directory itself stay.
-                    String[] files = userFile.GetFileNames(directory + "\\*");
+                    String[] files = userFile.GetFileNames(Path.Combine(directory, "*"));
                     foreach (string file in files)
                     {
                         userFile.DeleteFile(Path.Combine(directory, file));
