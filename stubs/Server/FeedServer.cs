@@ -44,6 +44,7 @@ namespace Server
         /// <summary>Addresses (or parts of them) that fail with 500 while listed, as a broken server would.</summary>
         public HashSet<string> Failing { get; } = new HashSet<string>();
         public int Port { get; private set; }
+        public int Latency { get; set; } = 150;
         /// <summary>When the app's image cache was last invalidated.</summary>
         public string ChicletCacheVersion { get; set; }
         private int _liveTicks;
@@ -96,6 +97,8 @@ namespace Server
                     var uri = target.StartsWith("http") ? new Uri(target) : new Uri("http://" + headers["Host"] + target);
                     string length;
                     var body = headers.TryGetValue("Content-Length", out length) ? ReadBody(stream, int.Parse(length)) : "";
+                    // A remote server is a mobile network's round trip away, never instant.
+                    Thread.Sleep(Latency);
                     Reply reply;
                     try { reply = Handle(first[0], uri, headers, body); }
                     catch (Exception ex) { reply = new Reply(500, "text/plain", ex.Message); }

@@ -73,6 +73,8 @@ namespace ScoreCenter.Tests
         /// <summary>Leaves the app as the user does when done (Closing, settings saved).</summary>
         public void Dispose()
         {
+            // A moment for work off the UI thread (files being written) before the user quits.
+            _host.Wait(0.3);
             _host.Quit();
             // The app has ended, as its process would: its timers reach no server any more.
             _proxy.Server = new Uri("http://127.0.0.1:9");
