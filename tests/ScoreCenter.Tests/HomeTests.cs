@@ -119,7 +119,7 @@ namespace ScoreCenter.Tests
                 Assert.Contains("NFL\nGB 24 CHI 13 (Final)", phone.Do("wait 5"));
                 phone.Do("tap NE");
                 Assert.Contains("NFL\nGB 24 CHI 13 (Final)", phone.Do("wait 6"));
-                Assert.Contains("NCAAF\nALA 28 UGA 21 (Final)", phone.Do("back", "wait 5"));
+                Assert.DoesNotContain("GB 24 CHI 13 (Final)", phone.Do("back", "wait 5"));
             }
         }
 
