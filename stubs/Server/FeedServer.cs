@@ -44,7 +44,7 @@ namespace Server
         /// <summary>Addresses (or parts of them) that fail with 500 while listed, as a broken server would.</summary>
         public HashSet<string> Failing { get; } = new HashSet<string>();
         public int Port { get; private set; }
-        public int Latency { get; set; } = 400;
+        public int Latency { get; set; } = 200;
         /// <summary>When the app's image cache was last invalidated.</summary>
         public string ChicletCacheVersion { get; set; }
         private int _liveTicks;

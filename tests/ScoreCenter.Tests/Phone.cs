@@ -42,7 +42,7 @@ namespace ScoreCenter.Tests
             CurrentProxy.Value = _proxy = new AppProxy { Server = new Uri("http://127.0.0.1:" + Server.Port) };
             var context = new AppContext();
             _host = Activator.CreateInstance(context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("Device.Host"));
-            _host.Quiet = TimeSpan.FromMilliseconds(600);
+            _host.Quiet = TimeSpan.FromMilliseconds(1200);
             if (start) _host.Start();
         }
 
