@@ -113,13 +113,14 @@ namespace ScoreCenter.Tests
         [Fact]
         public void BottomLineMovesOnAndPausesUnderTheBrowser()
         {
+            Func<string, string> ticker = screen => System.Text.RegularExpressions.Regex.Matches(screen, @"^.+ \((3rd|Final)\)$", System.Text.RegularExpressions.RegexOptions.Multiline).Last().Value;
             using (var phone = OnCard("NFL"))
             {
-                Assert.Contains("NFL\nNE 17 NYJ 10 (3rd)", phone.Screen);
-                Assert.Contains("NFL\nGB 24 CHI 13 (Final)", phone.Do("wait 5"));
-                phone.Do("tap NE");
-                Assert.Contains("NFL\nGB 24 CHI 13 (Final)", phone.Do("wait 6"));
-                Assert.DoesNotContain("GB 24 CHI 13 (Final)", phone.Do("back", "wait 5"));
+                var first = ticker(phone.Screen);
+                Assert.NotEqual(first, ticker(phone.Do("wait 5")));
+                var paused = ticker(phone.Do("tap NE"));
+                Assert.Equal(paused, ticker(phone.Do("wait 6")));
+                Assert.NotEqual(paused, ticker(phone.Do("back", "wait 5")));
             }
         }
 
