@@ -36,6 +36,8 @@ namespace Device
                 Console.WriteLine("--");
             }
             if (!host.Ended) host.Quit();
+            // The app's process ends with the app, whatever threads it still has, as on the phone.
+            Environment.Exit(0);
             return 0;
         }
     }
