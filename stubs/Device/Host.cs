@@ -111,16 +111,16 @@ namespace Device
             var arg = parts.Length > 1 ? parts[1].Trim() : "";
             switch (verb)
             {
-                case "tap": Tap(arg); break;
-                case "hold": Hold(arg); break;
-                case "check": Check(arg); break;
+                case "tap": Input(() => Tap(arg)); break;
+                case "hold": Input(() => Hold(arg)); break;
+                case "check": Input(() => Check(arg)); break;
                 case "drag":
                     var i = arg.LastIndexOf(' ');
-                    Drag(arg.Substring(0, i), arg.Substring(i + 1) == "up" ? -1 : 1);
+                    Input(() => Drag(arg.Substring(0, i), arg.Substring(i + 1) == "up" ? -1 : 1));
                     break;
                 case "type":
                     var t = arg.Split(new[] { ' ' }, 2);
-                    Type(t[0], t.Length > 1 ? t[1] : "");
+                    Input(() => Type(t[0], t.Length > 1 ? t[1] : ""));
                     break;
                 case "back": Back(); break;
                 case "away": Away(); break;
@@ -132,10 +132,23 @@ namespace Device
             return Screen();
         }
 
+        /// <summary>The Device's own answer for input it can't place on the screen.</summary>
+        private class NotOnScreen : InvalidOperationException { public NotOnScreen(string message) : base(message) { } }
+
+        /// <summary>Hands the input to the app on its UI thread, where a fault in the app's handling of
+        /// it ends the app as any fault there does; the Device's own answer is thrown to the caller.</summary>
+        private static void Input(Action input)
+        {
+            NotOnScreen answer = null;
+            Deployment.Current.Dispatcher.BeginInvoke(() => { try { input(); } catch (NotOnScreen ex) { answer = ex; } });
+            Deployment.Current.Dispatcher.RunPending();
+            if (answer != null) throw answer;
+        }
+
         public void Tap(string text)
         {
             var button = AppBarButtons().FirstOrDefault(b => Same(b.Text, text));
-            if (button != null) { button.PerformClick(); Settle(); return; }
+            if (button != null) { button.PerformClick(); return; }
             var hit = Find(text, true);
             foreach (var e in Ancestors(hit))
             {
@@ -188,7 +201,7 @@ namespace Device
                     return;
                 }
             }
-            throw new InvalidOperationException("Nothing to drag at '" + text + "'");
+            throw new NotOnScreen("Nothing to drag at '" + text + "'");
         }
 
         public void Check(string text)
@@ -199,7 +212,7 @@ namespace Device
                 if (e is ToggleSwitch) { ((ToggleSwitch)e).Toggle(); return; }
                 if (e is ToggleButton) { ((ToggleButton)e).PerformClick(); return; }
             }
-            throw new InvalidOperationException("No switch at '" + text + "'");
+            throw new NotOnScreen("No switch at '" + text + "'");
         }
 
         public void Type(string name, string text)
@@ -207,7 +220,7 @@ namespace Device
             var target = Page?.FindName(name) ?? Roots().Select(r => (r as FrameworkElement)?.FindName(name)).FirstOrDefault(x => x != null);
             if (target is TextBox) ((TextBox)target).Text = text;
             else if (target is PasswordBox) ((PasswordBox)target).Password = text;
-            else throw new InvalidOperationException("No text box " + name);
+            else throw new NotOnScreen("No text box " + name);
         }
 
         /// <summary>The hardware back key; with nothing to go back to, the app closes.</summary>
@@ -331,7 +344,7 @@ namespace Device
         {
             var all = FindAll(text).ToList();
             var hit = tappable ? all.FirstOrDefault(Tappable) ?? all.FirstOrDefault() : all.FirstOrDefault();
-            if (hit == null) throw new InvalidOperationException("Nothing shows '" + text + "'");
+            if (hit == null) throw new NotOnScreen("Nothing shows '" + text + "'");
             return hit;
         }
 

@@ -87,5 +87,28 @@ namespace ScoreCenter.Tests
             using (var phone = new Phone(server, keepStorage: true))
                 Assert.DoesNotContain(phone.Log, l => l.Contains("crashed"));
         }
+
+        // A fault in the app's own handling of a tap (a card colour it can't read) ends the app and
+        // saves the crash report, as any fault on the UI thread does.
+        [Fact]
+        public void FaultWhileHandlingATapEndsTheAppWithACrashReport()
+        {
+            var data = Directory.CreateTempSubdirectory().FullName;
+            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "data")))
+                File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+            var shell = Path.Combine(data, "shell.json");
+            File.WriteAllText(shell, File.ReadAllText(shell).Replace("\"chicletType\": 0, \"cardBackgroundColor\": \"#101010\"", "\"chicletType\": 0, \"cardBackgroundColor\": \"#ZZ1010\""));
+            var server = new FeedServer(data);
+            server.Start(0);
+            using (var phone = new Phone(server))
+            {
+                phone.Do("tap Tap to dismiss", "tap My Teams", "tap NFL");
+                Assert.True(phone.Ended);
+            }
+            server.Dispose();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var report = new StreamReader(store.OpenFile(NORROVIO.ScoreCenter.Utilities.CrashHandler.FatalErrorLogFile, FileMode.Open)))
+                Assert.Contains("FormatException", report.ReadToEnd());
+        }
     }
 }
