@@ -46,9 +46,10 @@ namespace ScoreCenter.Tests
             if (start) _host.Start();
         }
 
-        public static FeedServer NewServer()
+        /// <param name="data">The Server's data folder; the shipped data when none is given.</param>
+        public static FeedServer NewServer(string data = null)
         {
-            var server = new FeedServer(Path.Combine(System.AppContext.BaseDirectory, "data"));
+            var server = new FeedServer(data ?? Path.Combine(System.AppContext.BaseDirectory, "data"));
             server.Start(0);
             return server;
         }

@@ -98,8 +98,7 @@ namespace ScoreCenter.Tests
                 File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
             var shell = Path.Combine(data, "shell.json");
             File.WriteAllText(shell, File.ReadAllText(shell).Replace("\"chicletType\": 0, \"cardBackgroundColor\": \"#101010\"", "\"chicletType\": 0, \"cardBackgroundColor\": \"#ZZ1010\""));
-            var server = new FeedServer(data);
-            server.Start(0);
+            var server = Phone.NewServer(data);
             using (var phone = new Phone(server))
             {
                 phone.Do("tap Tap to dismiss", "tap My Teams", "tap NFL");
