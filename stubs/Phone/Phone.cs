@@ -355,6 +355,9 @@ namespace Microsoft.Phone.Controls
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed;
         public event EventHandler<NotifyEventArgs> ScriptNotify;
 
+        /// <summary>As the phone's browser, drops its page and its Source when it leaves the screen.</summary>
+        public WebBrowser() { Unloaded += (s, e) => { _source = null; _html = ""; }; }
+
         /// <summary>What the browser shows: its address and the page's text.</summary>
         public string Shown { get { return (_source != null ? "[browser " + _source + "] " : "[browser] ") + System.Text.RegularExpressions.Regex.Replace(_html, "<[^>]*>", " ").Trim(); } }
 

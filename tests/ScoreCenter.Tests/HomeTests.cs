@@ -30,11 +30,17 @@ namespace ScoreCenter.Tests
                 Assert.StartsWith("NFL\n", phone.Screen);
         }
 
+        // The page is shown again when Home is come back to from Settings.
         [Fact]
         public void WebCardShowsItsPageInTheBrowser()
         {
+            const string page = "[browser http://m.scores.example/pages/golf.html] golf.html    Golf leaderboard";
             using (var phone = OnCard("Golf"))
-                Assert.Contains("[browser http://m.scores.example/pages/golf.html] golf.html    Golf leaderboard", phone.Screen);
+            {
+                Assert.Contains(page, phone.Screen);
+                phone.Do("tap settings");
+                Assert.Contains(page, phone.Do("back"));
+            }
         }
 
         // Picking a filter reloads the tabs with &id= that filter; the filter is kept for the sport.
