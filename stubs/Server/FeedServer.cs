@@ -44,16 +44,14 @@ namespace Server
         /// <summary>Addresses (or parts of them) that fail with 500 while listed, as a broken server would.</summary>
         public HashSet<string> Failing { get; } = new HashSet<string>();
         public int Port { get; private set; }
-        public int Latency { get; set; } = 200;
-        /// <summary>When the app's image cache was last invalidated.</summary>
-        public string ChicletCacheVersion { get; set; }
+        /// <summary>A remote server's answer waits this long (ms), a mobile network's round trip.</summary>
+        private const int Latency = 200;
         private int _liveTicks;
 
         public FeedServer(string dataDir)
         {
             _data = dataDir;
             foreach (var a in Json("alerts.json")) Alerts[(string)a["id"]] = (bool)a["on"];
-            ChicletCacheVersion = (string)Json("misc.json")["chicletCacheVersion"];
         }
 
         private JToken Json(string file) { return JToken.Parse(File.ReadAllText(Path.Combine(_data, file))); }
@@ -97,7 +95,6 @@ namespace Server
                     var uri = target.StartsWith("http") ? new Uri(target) : new Uri("http://" + headers["Host"] + target);
                     string length;
                     var body = headers.TryGetValue("Content-Length", out length) ? ReadBody(stream, int.Parse(length)) : "";
-                    // A remote server is a mobile network's round trip away, never instant.
                     Thread.Sleep(Latency);
                     Reply reply;
                     try { reply = Handle(first[0], uri, headers, body); }
@@ -194,7 +191,7 @@ namespace Server
                         {
                             ["showTopEvents"] = false,
                             ["favoritesModified"] = FavoritesModified.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture),
-                            ["chicletCacheVersion"] = ChicletCacheVersion
+                            ["chicletCacheVersion"] = (string)Json("misc.json")["chicletCacheVersion"]
                         });
                     case "bottomline": return BottomLine();
                     case "dyk": return JsonReply(new JObject { ["splashscreen"] = new JObject { ["didYouKnow"] = new JObject { ["text"] = Json("misc.json")["didYouKnow"] } } });

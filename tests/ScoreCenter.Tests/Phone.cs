@@ -27,7 +27,7 @@ namespace ScoreCenter.Tests
 
         /// <param name="server">The Server of an earlier launch, to launch again against it.</param>
         /// <param name="keepStorage">Keep isolated storage from the earlier launch.</param>
-        public Phone(FeedServer server = null, bool keepStorage = false, bool start = true)
+        public Phone(FeedServer server = null, bool keepStorage = false)
         {
             if (!keepStorage)
             {
@@ -43,7 +43,7 @@ namespace ScoreCenter.Tests
             var context = new AppContext();
             _host = Activator.CreateInstance(context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("Device.Host"));
             _host.Quiet = TimeSpan.FromMilliseconds(1200);
-            if (start) _host.Start();
+            _host.Start();
         }
 
         /// <param name="data">The Server's data folder; the shipped data when none is given.</param>
