@@ -75,7 +75,9 @@ namespace Server
                 TcpClient client;
                 try { client = await _listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
+                // Its own thread: the round trip's wait holds no thread-pool thread, which the app's
+                // requests in the same process need.
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
