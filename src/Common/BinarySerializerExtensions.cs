@@ -106,7 +106,7 @@ namespace NORROVIO.ScoreCenter.Common
             if (uri != null)
             {
                 writer.Write(true);
-                // ReadUri rebuilds this with new Uri(string), which accepts only absolute URIs.
+                // ReadUri rebuilds this from the string, absolute or relative.
                 writer.Write(uri.OriginalString);
             }
             else
@@ -206,7 +206,7 @@ namespace NORROVIO.ScoreCenter.Common
             if (reader.ReadBoolean()) 
             {
                 string uri = reader.ReadString();
-                return new Uri(uri);
+                return new Uri(uri, UriKind.RelativeOrAbsolute);
             }
             return null;
         }

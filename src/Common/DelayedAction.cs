@@ -18,21 +18,24 @@ namespace NORROVIO.ScoreCenter.Common
         public DelayedAction(Action action, TimeSpan timeout)
         {
             _action = action;
-            _timer = new Timer(OnTimerTick, null, timeout, TimeSpan.FromMilliseconds(-1));
+            // Armed only once the field is set, so a tick can release it.
+            _timer = new Timer(OnTimerTick);
+            _timer.Change(timeout, TimeSpan.FromMilliseconds(-1));
         }
 
         /// <summary>
-        /// Disarms the timer so a tick that has not fired yet never runs; a tick already under way
-        /// still completes.
+        /// Disarms and releases the timer so a tick that has not fired yet never runs; a tick
+        /// already under way still completes.
         /// </summary>
         public void Cancel()
         {
-            _timer.Change(TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
+            _timer.Dispose();
         }
 
         void OnTimerTick(object state)
         {
             _action();
+            _timer.Dispose();
         }
     }
 }

@@ -51,15 +51,11 @@ namespace NORROVIO.ScoreCenter.Common
             obj.SetValue(OnImageFailedProperty, value);
         }
 
-        /// <summary>
-        /// UriSource holds a Uri, so this cast to bool throws unless the value is null-free and
-        /// boolean.
-        /// </summary>
-        public static bool GetUriSource(Image obj)
+        public static Uri GetUriSource(Image obj)
         {
             if (obj == null)
                 throw new ArgumentNullException("obj");
-            return (bool)obj.GetValue(UriSourceProperty);
+            return (Uri)obj.GetValue(UriSourceProperty);
         }
 
         public static void SetUriSource(Image obj, Uri value)
@@ -116,12 +112,21 @@ namespace NORROVIO.ScoreCenter.Common
                             imageStream.Seek(0, SeekOrigin.Begin);
 
                             // The download callback may run off the UI thread, and BitmapImage and
-                            // Image.Source may only be touched on the dispatcher.
+                            // Image.Source may only be touched on the dispatcher. Data that can't
+                            // be decoded raises the failed callback there.
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                             {
-                                BitmapImage bitmap = new BitmapImage();
-                                bitmap.SetSource(imageStream);
-                                image.Source = bitmap;
+                                try
+                                {
+                                    BitmapImage bitmap = new BitmapImage();
+                                    bitmap.SetSource(imageStream);
+                                    image.Source = bitmap;
+                                }
+                                catch (Exception)
+                                {
+                                    DoFailedCallback(image);
+                                    return;
+                                }
 
                                 DoOpenedCallback(image);
                             });

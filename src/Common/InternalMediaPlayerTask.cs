@@ -67,10 +67,13 @@ namespace NORROVIO.ScoreCenter.Common
 
         private void ClosePopup()
         {
+            // Nothing to close before Show or once the popup is torn down.
+            if (_mediaElement == null)
+                return;
             // Playback stops and the media handlers are removed before the out transition, so
             // MediaEnded and MediaFailed stop reaching ClosePopup.
             _mediaElement.Stop();          
-            _mediaElement.Unloaded -= _mediaElement_Loaded;
+            _mediaElement.Loaded -= _mediaElement_Loaded;
             _mediaElement.MediaOpened -= _mediaElement_MediaOpened;
             _mediaElement.MediaFailed -= _mediaElement_MediaFailed;
             _mediaElement.MediaEnded -= _mediaElement_MediaEnded;

@@ -137,6 +137,9 @@ namespace NORROVIO.ScoreCenter.Common
 
         private void ClosePopup()
         {
+            // Nothing to close before Show or once the popup is torn down.
+            if (_popup == null)
+                return;
             // Orientation is restored before the close animation runs, not after it completes.
             _page.SupportedOrientations = _originalPageOrientations;
             // Replaces the opening transition with a closing swivel on the same border; the popup
@@ -173,6 +176,8 @@ namespace NORROVIO.ScoreCenter.Common
                 _browser.LoadCompleted -= _browser_LoadCompleted;
                 _browser = null;
                 _popup = null;
+                // A later Show starts with its own page history.
+                _browserBackStack.Clear();
             }
 
             SafeRaise.Raise(InternalWebBrowserClosed, null);

@@ -74,6 +74,8 @@ namespace NORROVIO.ScoreCenter.Common
                 var remainder = Interval.Subtract(elapsed);
                 var timeTillNextCallback = (long) remainder.TotalMilliseconds;
                 _timer.Change(timeTillNextCallback < 0 ? 0 : timeTillNextCallback, (long)Interval.TotalMilliseconds);
+                // The paused time does not count as elapsed for a later pause.
+                _startTime = DateTime.Now.Subtract(elapsed);
                 _isPaused = false;
             }
         }

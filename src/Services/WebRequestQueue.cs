@@ -93,8 +93,8 @@ namespace NORROVIO.ScoreCenter.Services
                 QueueRequest nextRequest;
                 lock (syncRoot)
                 {
-                    // At most one request is taken per pass; the loop comes round again right away
-                    // because a request completing or being added sets a handle.
+                    // At most one request is taken per pass; after starting one the loop comes round
+                    // again right away, so every free slot is filled before it waits.
                     if (activeRequests.Count < allowedConcurrentConnections && !scheduler.IsEmpty && scheduler.TryDequeue(out nextRequest))
                     {
                         nextItem = new ActiveQueueRequest()
@@ -113,6 +113,7 @@ namespace NORROVIO.ScoreCenter.Services
                     BeginRequest(nextItem);
                     // Cleared so the next pass does not start the same request a second time.
                     nextItem = null; //Avoid extra update loop
+                    continue;
                 }
                 #endregion
 
@@ -174,16 +175,32 @@ namespace NORROVIO.ScoreCenter.Services
             {
                 queueRequest.QueueRequest.BeginGetRequestStream((result) =>
                                                                     {
-                                                                        using (Stream postData = queueRequest.QueueRequest.EndGetRequestStream(result))
+                                                                        try
                                                                         {
-                                                                            byte[] byteData = Encoding.UTF8.GetBytes(queueRequest.QueueRequest.RequestBody);
-                                                                            postData.Write(byteData, 0, byteData.Length);
-                                                                            postData.Close();
+                                                                            using (Stream postData = queueRequest.QueueRequest.EndGetRequestStream(result))
+                                                                            {
+                                                                                byte[] byteData = Encoding.UTF8.GetBytes(queueRequest.QueueRequest.RequestBody);
+                                                                                postData.Write(byteData, 0, byteData.Length);
+                                                                                postData.Close();
+                                                                            }
+                                                                            queueRequest.QueueRequest.BeginGetResponse(
+                                                                                    (result2) => WebRequestCallback(queueRequest.QueueRequest.Request,
+                                                                                                                     queueRequest, result2),
+                                                                                    null);
                                                                         }
-                                                                        queueRequest.QueueRequest.BeginGetResponse(
-                                                                                (result2) => WebRequestCallback(queueRequest.QueueRequest.Request,
-                                                                                                                 queueRequest, result2),
-                                                                                null);
+                                                                        catch (WebException ex)
+                                                                        {
+                                                                            // A body that can't be sent (failed, cancelled or timed
+                                                                            // out) ends the request as a failed response does: the
+                                                                            // error is reported and the slot is freed.
+                                                                            if (!queueRequest.SuppressErrors)
+                                                                                ThreadPool.QueueUserWorkItem((state) =>
+                                                                                                             queueRequest.QueueRequest.OnRequestCompleted(
+                                                                                                                 new QueueResponse(queueRequest.QueueRequest.Request.RequestUri, ex.Status, null, ex.ToString())));
+                                                                            queueRequest.ItemCompletedHandle.Set();
+                                                                            lock (syncRoot)
+                                                                                activeRequests.Remove(queueRequest);
+                                                                        }
                                                                     }, null);
             }
         }
@@ -217,6 +234,15 @@ namespace NORROVIO.ScoreCenter.Services
                         HttpStatusCode? status = null;
                         if (response is HttpWebResponse)
                             status = ((HttpWebResponse) response).StatusCode;
+                        // A read that fails, as when the connection drops, ends the request with an
+                        // error response, as a failed request does.
+                        Action<Exception> readFailed = readError =>
+                                                       {
+                                                           webStream.Dispose();
+                                                           ThreadPool.QueueUserWorkItem((state3) =>
+                                                                                        activeQueueRequest.QueueRequest.OnRequestCompleted(
+                                                                                            new QueueResponse(webRequest.RequestUri, WebExceptionStatus.ReceiveFailure, status, readError.ToString())));
+                                                       };
 
                         //On the phone, HTTP has no content length so we have to copy the stream at the end
                         if (response.ContentLength == -1)
@@ -230,15 +256,33 @@ namespace NORROVIO.ScoreCenter.Services
                                                                                            (new QueueResponse
                                                                                                 (webRequest.RequestUri, memStream,
                                                                                                  response.ContentType, status));
-                                                                                   }));
+                                                                                   }),
+                                                  readFailed);
                         else //We can use direct async processing here as we know a length
                         {
-                            // A known length allows one buffer of exactly that size; a single
-                            // BeginRead is assumed to fill it.
+                            // A known length allows one buffer of exactly that size. A read may
+                            // return less, as when the body comes in several network chunks, so the
+                            // rest is read until the buffer is full.
                             byte[] buffer = new byte[response.ContentLength];
                             webStream.BeginRead(buffer, 0, (int) response.ContentLength, readResult =>
                                                                                              {
-                                                                                                 webStream.EndRead(readResult);
+                                                                                                 try
+                                                                                                 {
+                                                                                                     int read = webStream.EndRead(readResult);
+                                                                                                     int count = read;
+                                                                                                     while (count > 0 && read < buffer.Length)
+                                                                                                     {
+                                                                                                         count = webStream.Read(buffer, read, buffer.Length - read);
+                                                                                                         read += count;
+                                                                                                     }
+                                                                                                     if (read < buffer.Length)
+                                                                                                         throw new IOException("The response ended before its Content-Length.");
+                                                                                                 }
+                                                                                                 catch (Exception readError)
+                                                                                                 {
+                                                                                                     readFailed(readError);
+                                                                                                     return;
+                                                                                                 }
                                                                                                  //Create a memory stream so that the underlying stream can be closed.
                                                                                                  MemoryStream memStream =
                                                                                                      new MemoryStream(buffer);

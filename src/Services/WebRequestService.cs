@@ -191,10 +191,11 @@ namespace NORROVIO.ScoreCenter.Services
 
             // The requestId local gives each callback its own id to remove from the tracking list.
             var ticksAddedUri = addTicks ? AddTicksToUri(requestUri) : requestUri;
-            // create a local copy in a new variable scope in order to only refer to external variables
-            int requestId = lastRequestId++;
+            int requestId;
             lock (syncLock)
             {
+                // create a local copy in a new variable scope in order to only refer to external variables
+                requestId = lastRequestId++;
                 request = new QueueRequest(
                     ticksAddedUri,
                     priority,
@@ -230,9 +231,11 @@ namespace NORROVIO.ScoreCenter.Services
                     return;
             }
 
-            // The request was looked up under the lock but is cancelled and removed outside it.
+            // The request was looked up under the lock but is cancelled outside it; it is removed
+            // under the lock again.
             Queue.Cancel(request);
-            queueRequestList.Remove(requestId);
+            lock (syncLock)
+                queueRequestList.Remove(requestId);
         }
 
         public void CancelAllRequests()

@@ -20,7 +20,10 @@ namespace NORROVIO.ScoreCenter.Utilities
             _headers.Add("Application-Version", Constants.AppVersion);
             _headers.Add("Appbundle-Version", Constants.AppBundleVersion);
             _headers.Add("Application-Display-Name", "ScoreCenter");
-            _headers.Add("Device-Locale", CultureInfo.CurrentCulture.Name.Split('-')[1]);
+            // The region is the last part of the culture name ("zh-Hans-CN"); a name without one
+            // sends an empty locale.
+            string[] culture = CultureInfo.CurrentCulture.Name.Split('-');
+            _headers.Add("Device-Locale", culture.Length > 1 ? culture[culture.Length - 1] : string.Empty);
             _headers.Add("Device-Language", CultureInfo.CurrentCulture.Name.Split('-')[0]);
             _headers.Add("Device-SecondsFromGMT", TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalSeconds.ToString());
             _headers.Add("User-Agent", "IEMobile/7.0");
