@@ -41,9 +41,7 @@ namespace NORROVIO.ScoreCenter.Models
 
         private static string RemoveCDATA(string s)
         {
-            // Also removes any "]]" inside the text, not only the closing marker. The ">" of "]]>"
-            // is left in place.
-            return s.Replace("<![CDATA[", string.Empty).Replace("]]", string.Empty);
+            return s.Replace("<![CDATA[", string.Empty).Replace("]]>", string.Empty);
         }
     }
 

@@ -17,9 +17,9 @@ namespace NORROVIO.ScoreCenter.Models
 
       bool encounteredNull = false;
 
-      // The first Read moves past the outer StartArray; if the stream ends there, the list comes
-      // back with no rows.
-      if (!reader.Read())
+      // The first Read moves past the outer StartArray; if the stream ends there, or the value is
+      // null or an empty array, the list comes back with no rows.
+      if (reader.TokenType == JsonToken.Null || !reader.Read() || reader.TokenType == JsonToken.EndArray)
         return leaderboard;
 
       leaderboard.Add(new List<object>());

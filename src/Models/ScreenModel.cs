@@ -854,16 +854,12 @@ namespace NORROVIO.ScoreCenter.Models
 
         #region IBinarySerializable Members
 
-        /// <summary>
-        /// Unlike the other types, BundlePath goes through plain Write(string) rather than
-        /// WriteSafeString.
-        /// </summary>
         public void Write(BinaryWriter writer)
         {
             // The DateTime is written with the Write extension and must be read back by
             // ReadDateTime at the same position.
             writer.Write(this.BundleDate);
-            writer.Write(this.BundlePath);
+            writer.WriteSafeString(this.BundlePath);
             writer.Write(this.BundleUrl);
         }
 

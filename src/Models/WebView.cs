@@ -39,7 +39,7 @@ namespace NORROVIO.ScoreCenter.Models
         /// string.Format inserts nothing and the result is a page with an empty body. Unlike
         /// BaseHtml2, nothing in this template sets the background, the fonts or the sizes.
         /// </summary>
-        public static string BaseHtml = "<html><body>{0}</body><html>";
+        public static string BaseHtml = "<html><body>{0}</body></html>";
 
         public static string BaseHtml2 = @"<html><head><style type=""text/css"">
 /* -------------------------------------------------------------- 
@@ -1042,6 +1042,6 @@ table.sc-chart tfoot th {{
 .sc-rugby    table.sc-chart tr:nth-child(3) td div div {{ background-color: rgba(118,191,0,.3); }}
 
 .sc {{padding-left:0px;margin-left:0px;margin-top:-5px;}}
-            </style></head><body>{0}</body><html>";
+            </style></head><body>{0}</body></html>";
     }
 }

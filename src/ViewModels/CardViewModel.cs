@@ -67,9 +67,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
             _card = card;
         }
         /// <summary>
-        /// Changes tab and filter together so they cost one load, not two. Unlike the
-        /// SelectedFilter setter, this does not clear cached feeds, so a filter changed here can
-        /// leave feeds from the old filter in place.
+        /// Changes tab and filter together so they cost one load, not two. As in the SelectedFilter
+        /// setter, a changed filter drops the feeds loaded under the old one.
         /// </summary>
         public void SelectTabAndFilter(Tab tab, NativeViewGroupFilter filter)
         {
@@ -82,12 +81,13 @@ namespace NORROVIO.ScoreCenter.ViewModels
             if (filter != _selectedFilter)
             {
                 ChangeSelectedFilter(filter);
+                Reset();
                 reload = true;
             }
             if (reload)
             {
-                // isRefresh false means a cached feed is reused for its tab and only its refresh
-                // timer is restarted.
+                // isRefresh false means a feed still cached for its tab is reused and only its
+                // refresh timer is restarted.
                 Load(false);
             }
         }
@@ -229,7 +229,6 @@ namespace NORROVIO.ScoreCenter.ViewModels
         }
         /// <summary>
         /// Clears the cached feeds that depend on the filter, so the next Load fetches them again.
-        /// Twitter and tracker feeds are not cleared here, so they get reused.
         /// </summary>
         private void Reset()
         {
@@ -238,6 +237,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
             ScoreRefreshFeed = null;
             StandingsFeed = null;
             VideoFeed = null;
+            TwitterFeed = null;
+            TrackerFeed = null;
         }
         /// <summary>
         /// Does nothing once the score feed is null, for example after the user changed the filter.

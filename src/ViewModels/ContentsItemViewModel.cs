@@ -43,8 +43,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
         public bool IsSelected
         {
             get { return _contentsItem.TitleLine2 == "on"; }
-            // The value being set is ignored; every set toggles the state.
-            set { Select(); }
+            // Setting the value it already has changes nothing.
+            set { if (value != IsSelected) Select(); }
         }
 
         public ICommand SelectCommand { get; private set; }
@@ -56,9 +56,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
 
         public void ResetChange()
         {
-            // IsSelected is not notified here, so bound views keep showing the old state until
-            // refreshed.
             _contentsItem.TitleLine2 = _originalTitleLine2;
+            RaisePropertyChanged("IsSelected");
         }
     }
 }

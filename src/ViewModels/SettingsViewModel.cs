@@ -106,9 +106,22 @@ namespace NORROVIO.ScoreCenter.ViewModels
             // back to.
             if (BranchFeed != null)
                 _branchFeedStack.Push(BranchFeed);
+
+            // A branch still loading is cancelled, so its late response can't replace this one.
+            lock (_branchLock)
+            {
+                if (_currentBranchRequestId != int.MinValue)
+                {
+                    WebRequestService.Current.CancelRequest(_currentBranchRequestId);
+                    _currentBranchRequestId = int.MinValue;
+                }
+            }
             
-            // if cached
-            if (_branchFeedCache.ContainsKey(uri))
+            // if cached (read under the lock, as the settings feed's response clears the cache)
+            SettingsFeed cachedFeed;
+            lock (_branchLock)
+                _branchFeedCache.TryGetValue(uri, out cachedFeed);
+            if (cachedFeed != null)
             {
                 // we can have a race condition where a user leaves the page before the settings feed gets loaded
                 if (settingsLoadedEvent != null) 
@@ -116,7 +129,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
                 
                 LoadingBranch = false;
                 BranchFeedError = string.Empty;
-                BranchFeed = _branchFeedCache[uri];
+                BranchFeed = cachedFeed;
             }
             else
             {
@@ -391,7 +404,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
                     {
                         // Branch URIs can change with new settings, so cached branches are dropped
                         // before the new feed is read, even if reading it then fails.
-                        _branchFeedCache.Clear();
+                        lock (_branchLock)
+                            _branchFeedCache.Clear();
                         SettingsFeed = JsonHelper.DeserializeJson<SettingsFeed>(response.ResponseStream);
                         _baseUrl = SettingsFeed.SettingsScreenFeed.BaseURL;
                         OmnitureHelper.SendTrackingData(SettingsFeed.SettingsScreenFeed.Omniture);
@@ -419,7 +433,8 @@ namespace NORROVIO.ScoreCenter.ViewModels
             _currentBranchUri = uri;
             // we keep track of only the latest branch request at any given time
             // so that if someone repeatedly hits the server it will cancel the old request
-            _currentBranchRequestId = WebRequestService.Current.QueueNormalPriorityRequest(uri, RequestHelper.Headers, response => {
+            int requestId = int.MinValue;
+            _currentBranchRequestId = requestId = WebRequestService.Current.QueueNormalPriorityRequest(uri, RequestHelper.Headers, response => {
                 try
                 {
                     // we can have a race condition where a user leaves the page before the settings feed gets loaded
@@ -428,6 +443,9 @@ namespace NORROVIO.ScoreCenter.ViewModels
                     
                     lock (_branchLock)
                     {
+                        // A request that was cancelled or replaced no longer owns the branch shown.
+                        if (requestId != _currentBranchRequestId)
+                            return;
                         // The request is finished, so a later cancel must not target its id.
                         _currentBranchRequestId = int.MinValue;
 
@@ -474,7 +492,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
                     if (!response.HasError)
                     {
                         LoginFeed = JsonHelper.DeserializeJson<LoginFeed>(response.ResponseStream);
-                        OmnitureHelper.SendTrackingData(LoginFeed.FirstOrDefault(x => x.Omniture != null).Omniture);
+                        OmnitureHelper.SendTrackingData(LoginFeed.Select(x => x.Omniture).FirstOrDefault(x => x != null));
                     }
                     else
                         LoginFeedError = StringLibrary.MessageUnableToLoad;

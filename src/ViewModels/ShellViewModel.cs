@@ -93,10 +93,10 @@ namespace NORROVIO.ScoreCenter.ViewModels
                                     // timestamp.
                                     if (check.FavoritesModifiedDateTime > App.Settings.LastCurrentShellFeed.ToLocalTime())
                                     {
-                                        GetShellFeed();
+                                        GetShellFeed(shellFeed);
                                         // Returns before the disk copy is applied; the fresh feed
                                         // sets ShellFeed itself when it arrives, and if that
-                                        // request fails the disk copy is not applied.
+                                        // request fails the disk copy is applied then.
                                         return;
                                     }
                                 }
@@ -147,7 +147,10 @@ namespace NORROVIO.ScoreCenter.ViewModels
             _refreshTimersArePaused = false;
             if (BottomLineFeed != null)
             {
-                // The ticker restarts one full interval later instead of refreshing at once.
+                // The ticker restarts one full interval later instead of refreshing at once, in
+                // place of any loop still set.
+                if (_bottomLineRefreshLoop != null)
+                    _bottomLineRefreshLoop.Cancel();
                 _bottomLineRefreshLoop = new DelayedAction(GetBottomLineFeed, TimeSpan.FromSeconds(BottomLineFeed.RefreshInterval));
             }
             if (_selectedCard != null)
@@ -184,9 +187,10 @@ namespace NORROVIO.ScoreCenter.ViewModels
                                             ? App.Settings.LastCard
                                             : SelectedCard.Card.Title.Sport;
                     // Falls back to the first card when the sport is gone from the new feed. An
-                    // empty card list leaves this null, and the SelectedCard setter then
-                    // dereferences it.
-                    SelectedCard = Cards.FirstOrDefault(c => c.Card.Title.Sport == sportToSelect) ?? MyTeamsCard;
+                    // empty card list has no card to select, and the card shown stays selected.
+                    var cardToSelect = Cards.FirstOrDefault(c => c.Card.Title.Sport == sportToSelect) ?? MyTeamsCard;
+                    if (cardToSelect != null)
+                        SelectedCard = cardToSelect;
                     if (!_suppressNonShellFeeds)
                     {
                         GetBottomLineFeed();
@@ -370,7 +374,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
         #region Private Helper Functions
 
         // async, update default view, retry on non-default view where appropriate
-        private void GetShellFeed()
+        private void GetShellFeed(ShellFeed savedFeed = null)
         {
             WebRequestService.Current.QueueHighPriorityRequest(new Uri("http://m.scores.example/mobile/apps/sc/shellv2?version=2.0.0"),
                     RequestHelper.Headers,
@@ -388,23 +392,26 @@ namespace NORROVIO.ScoreCenter.ViewModels
                             }
                             else
                             {
-                                HandleShellFeedError(response.ErrorMessage);
+                                HandleShellFeedError(response.ErrorMessage, savedFeed);
                             }
                         }
                         catch (Exception ex)
                         {
-                            HandleShellFeedError(ex.Message);
+                            HandleShellFeedError(ex.Message, savedFeed);
                         }
                     });
         }
 
-        private void HandleShellFeedError(string error)
+        private void HandleShellFeedError(string error, ShellFeed savedFeed)
         {
-            // The error is shown only when nothing is on screen yet; a failed refresh keeps the
-            // current feed.
+            // The error is shown only when nothing is on screen yet and no saved feed can be shown
+            // instead; a failed refresh keeps the current feed.
             if (ShellFeed == null)
             {
-                StartupError = true;
+                if (savedFeed != null)
+                    ShellFeed = savedFeed;
+                else
+                    StartupError = true;
             }
         }
 
@@ -425,12 +432,16 @@ namespace NORROVIO.ScoreCenter.ViewModels
                     }
                 }
                 // Falls back to 60 seconds when no ticker has loaded yet. A failed fetch keeps the
-                // earlier feed and its interval, and the loop is always rescheduled so it keeps
-                // retrying.
+                // earlier feed and its interval, and the loop is rescheduled so it keeps retrying,
+                // unless the timers are paused with a feed loaded: resuming starts it again then.
                 var refreshInterval = TimeSpan.FromSeconds(BottomLineFeed == null ? 60 : _bottomLineFeed.RefreshInterval);
 
-                // Each response schedules the next fetch, so only one loop runs while nothing else
-                // replaces this field.
+                // Each response schedules the next fetch in place of any loop still set, so only
+                // one loop runs.
+                if (_refreshTimersArePaused && BottomLineFeed != null)
+                    return;
+                if (_bottomLineRefreshLoop != null)
+                    _bottomLineRefreshLoop.Cancel();
                 _bottomLineRefreshLoop = new DelayedAction(GetBottomLineFeed, refreshInterval);
             });
         }

@@ -115,12 +115,13 @@ namespace ScoreCenter.Tests
             }
         }
 
-        // The bottom line shows its items in turn and stands still while the browser is open.
+        // The bottom line shows its items in turn, their texts without the CDATA wrapper the feed
+        // may leave on them, and stands still while the browser is open.
         [Fact]
         public void BottomLineMovesOnAndPausesUnderTheBrowser()
         {
             Func<string, string> ticker = screen => System.Text.RegularExpressions.Regex.Matches(screen, @"^.+ \((3rd|Final)\)$", System.Text.RegularExpressions.RegexOptions.Multiline).Last().Value;
-            using (var phone = OnCard("NFL"))
+            using (var phone = OnCard("NFL", Phone.NewServer("misc.json", s => s.Replace("\"text\": \"", "\"text\": \"<![CDATA[").Replace(")\" }", ")]]>\" }"))))
             {
                 var first = ticker(phone.Screen);
                 Assert.NotEqual(first, ticker(phone.Do("wait 5")));

@@ -54,6 +54,19 @@ namespace ScoreCenter.Tests
             return server;
         }
 
+        /// <param name="file">A data file of the shipped data, in a copy that the edit changes.</param>
+        public static FeedServer NewServer(string file, Func<string, string> edit)
+        {
+            var data = Directory.CreateTempSubdirectory().FullName;
+            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "data")))
+                File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+            var path = Path.Combine(data, file);
+            var text = File.ReadAllText(path);
+            Assert.NotEqual(text, edit(text));
+            File.WriteAllText(path, edit(text));
+            return NewServer(data);
+        }
+
         public string Do(string command) { return _host.Do(command); }
         /// <summary>Runs the commands in turn and returns the last screen.</summary>
         public string Do(params string[] commands)

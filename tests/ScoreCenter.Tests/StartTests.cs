@@ -47,7 +47,8 @@ namespace ScoreCenter.Tests
         }
 
         // A second launch shows the saved shell feed after the startup check; it fetches the shell
-        // feed again only once favourites have changed since.
+        // feed again only once favourites have changed since, and shows the saved one when that
+        // fetch fails.
         [Fact]
         public void NextLaunchUsesTheSavedShellFeedUntilFavouritesChange()
         {
@@ -64,6 +65,24 @@ namespace ScoreCenter.Tests
             {
                 Assert.Equal(2, phone.Sent("/shellv2").Count);
                 Assert.Contains("< *scores* | news >", phone.Screen);
+            }
+            server.Handle("GET", new Uri("http://m.scores.example/mobile/apps/sc/settings/add?type=team&sportAbbrev=nfl&objectId=3"), new Dictionary<string, string>(), "");
+            server.Failing.Add("/shellv2");
+            using (var phone = new Phone(server, keepStorage: true))
+                Assert.Contains("< *scores* | news >", phone.Screen);
+        }
+
+        // A shell feed holding a relative address and a bundle without a path is saved and read
+        // back as any other.
+        [Fact]
+        public void SavedShellFeedKeepsRelativeAddressesAndEmptyBundlePaths()
+        {
+            var server = Phone.NewServer("shell.json", s => s.Replace("\"http://m.scores.example/pages/bottomline.html\"", "\"pages/bottomline.html\"").Replace("\"bundlePath\": \"bundles/js\", ", ""));
+            using (new Phone(server)) { }
+            using (var phone = new Phone(server, keepStorage: true))
+            {
+                Assert.Contains("Add teams", phone.Screen);
+                Assert.Single(phone.Sent("/shellv2"));
             }
         }
 
@@ -93,12 +112,7 @@ namespace ScoreCenter.Tests
         [Fact]
         public void FaultWhileHandlingATapEndsTheAppWithACrashReport()
         {
-            var data = Directory.CreateTempSubdirectory().FullName;
-            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "data")))
-                File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
-            var shell = Path.Combine(data, "shell.json");
-            File.WriteAllText(shell, File.ReadAllText(shell).Replace("\"chicletType\": 0, \"cardBackgroundColor\": \"#101010\"", "\"chicletType\": 0, \"cardBackgroundColor\": \"#ZZ1010\""));
-            var server = Phone.NewServer(data);
+            var server = Phone.NewServer("shell.json", s => s.Replace("\"chicletType\": 0, \"cardBackgroundColor\": \"#101010\"", "\"chicletType\": 0, \"cardBackgroundColor\": \"#ZZ1010\""));
             using (var phone = new Phone(server))
             {
                 phone.Do("tap Tap to dismiss", "tap My Teams", "tap NFL");
