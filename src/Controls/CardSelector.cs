@@ -159,6 +159,11 @@ namespace NORROVIO.ScoreCenter.Controls
 
             hlbSecondary = GetTemplateChild(SecondaryLinkElement) as HyperlinkButton;
             hlbSecondary.Click += OnFilterLinkClick;
+
+            // A card and filter selected before the template existed are shown now.
+            if (_selectedCard != null)
+                OnCardChanged();
+            OnFilterChanged();
         }
 
         private void ToggleFilter(bool on)
@@ -227,6 +232,9 @@ namespace NORROVIO.ScoreCenter.Controls
         /// </summary>
         private void OpenPopup()
         {
+            // A popup still open is closed first, so it and its back key handler don't stay.
+            if (_cardSelectorPopup != null)
+                OnCardPopupClosed();
             // Order matters: the popup is rebuilt on every open, so its template and containers
             // are fresh before layout and the entry animation read them.
             BuildPopup();
@@ -251,6 +259,9 @@ namespace NORROVIO.ScoreCenter.Controls
         /// </summary>
         private void ClosePopup()
         {
+            // Nothing to close while no popup is open.
+            if (_cardSelectorPopup == null)
+                return;
             // Page input is restored at once, but the popup is torn down only after the exit
             // animation finishes, in OnCardPopupClosed.
             _page.ApplicationBar.IsVisible = false;
@@ -338,7 +349,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
         private void OnFilterChanged()
         {
-            if (_selectedFilter != null)
+            if (_selectedFilter != null && txtFilter != null)
             {
                 this.txtFilter.Text = _selectedFilter.Name;
             }
@@ -346,12 +357,15 @@ namespace NORROVIO.ScoreCenter.Controls
 
         /// <summary>
         /// Throws if no card is selected or the card has no title. Resets the filter label to the
-        /// card's first filter; a non-null Filters list that is empty throws on index 0.
+        /// card's first filter, if it has one. Before the template is applied there is nothing to
+        /// show yet.
         /// </summary>
         private void OnCardChanged()
         {
+            if (this.txtTitle == null)
+                return;
             this.txtTitle.Text = _selectedCard.Card.Title.Sport;
-            if (_selectedCard.Card.NativeView != null && _selectedCard.Card.NativeView.Groups != null && _selectedCard.Card.NativeView.Groups.Filters != null)
+            if (_selectedCard.Card.NativeView != null && _selectedCard.Card.NativeView.Groups != null && _selectedCard.Card.NativeView.Groups.Filters != null && _selectedCard.Card.NativeView.Groups.Filters.Count > 0)
             {
                 this.txtFilter.Text = _selectedCard.Card.NativeView.Groups.Filters[0].Name;
                 ToggleFilter(true);

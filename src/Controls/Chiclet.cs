@@ -155,7 +155,7 @@ namespace NORROVIO.ScoreCenter.Controls
                 Event.Teams[1].IsWinner = e.Teams[1].IsWinner;               
             }
 
-            if (e.Sides != null && e.Sides.Count > 0)
+            if (e.Sides != null && e.Sides.Count > 0 && Event.Sides != null)
             {
                 Event.Sides[0].LineScore = e.Sides[0].LineScore;
                 Event.Sides[1].LineScore = e.Sides[1].LineScore;

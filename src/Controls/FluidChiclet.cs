@@ -51,8 +51,8 @@ namespace NORROVIO.ScoreCenter.Controls
         }
 
         /// <summary>
-        /// The course name is shown only while there is no leaderboard. The code never hides it
-        /// again once a leaderboard appears.
+        /// The course name is shown only while there is no leaderboard, and hidden again once a
+        /// leaderboard appears.
         /// </summary>
         private void ToggleCourseName(Event e)
         {
@@ -62,6 +62,10 @@ namespace NORROVIO.ScoreCenter.Controls
                 {
                     txtCourseName.Visibility = Visibility.Visible;
                     txtCourseName.Text = Event.CourseName;
+                }
+                else
+                {
+                    txtCourseName.Visibility = Visibility.Collapsed;
                 }
             }        
                     

@@ -48,9 +48,11 @@ namespace NORROVIO.ScoreCenter.Controls
         /// </summary>
         public void Hide()
         {
-            // Hide needs _page to be set; if there was no active page when shown, this line
-            // throws.
-            _page.BackKeyPress -= new EventHandler<CancelEventArgs>(page_BackKeyPress);
+            // Nothing to hide once closed; with no active page when shown, no handler was added.
+            if (_popup == null)
+                return;
+            if (_page != null)
+                _page.BackKeyPress -= new EventHandler<CancelEventArgs>(page_BackKeyPress);
             _popup.IsOpen = false;
             _hyperlinkButton = null;
             // Dropping the child and references lets the image and button be collected; a closed

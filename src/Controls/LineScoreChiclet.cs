@@ -56,6 +56,8 @@ namespace NORROVIO.ScoreCenter.Controls
             grid.RowDefinitions.Clear();
             grid.ColumnDefinitions.Clear();
             grid.Children.Clear();
+            // The winner mark went with the children, so SetWinner may draw it again.
+            _hasWinner = false;
             // topRows records the first grid row of each side, so score cells and the winner mark
             // land on that row. For example, with two players on side 0, topRows is {1, 3}.
             topRows = new List<int>();

@@ -184,6 +184,10 @@ namespace NORROVIO.ScoreCenter.Controls
                     {
                         list.Margin = new Thickness(0, -20, 0, 0);
                     }
+                    else
+                    {
+                        list.Margin = new Thickness(0);
+                    }
 
                     list.ItemsSource = itemsInSections;
                     // The fade-in runs on the next rendered frame after ItemsSource is set. The

@@ -763,6 +763,8 @@ namespace NORROVIO.ScoreCenter.Controls
             // even though we can't go through the entire routine
             // because items don't exist.
             _needsToFinishContinuum = true;
+            // The fade-out holds its end values; stopping it lets the values set below show.
+            ((Storyboard)sender).Stop();
 
             ShellViewModel.Instance.Settings.LoadParentBranchFeed();
 
@@ -803,8 +805,10 @@ namespace NORROVIO.ScoreCenter.Controls
             _needsToFinishContinuum = false;
 
             // Pops the node pushed when drilling into this branch. It is popped even when no
-            // container is found, which keeps _nodes in step with _headers.
-            var firstItem = _list.ItemContainerGenerator.ContainerFromItem(_nodes.Pop()) as FrameworkElement;
+            // container is found, which keeps _nodes in step with _headers. The list holds the
+            // nodes' view models.
+            var node = _nodes.Pop();
+            var firstItem = _list.ItemContainerGenerator.ContainerFromItem(_list.ItemsSource.Cast<ContentsItemViewModel>().FirstOrDefault(vm => vm.ContentsItem == node)) as FrameworkElement;
             if (firstItem == null)
                 return;
             firstItem.RenderTransform = new TranslateTransform();

@@ -241,6 +241,12 @@ namespace NORROVIO.ScoreCenter.Controls
 
         private void gestureListener_GestureBegin(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
+            // While the last drag snaps into place, the row it moves must stay the dragged one.
+            if (_pauseGestures)
+            {
+                return;
+            }
+
             // The grip's visual parent is the row grid that gets tracked and moved.
             _draggedElement = TreeHelpers.GetVisualParent(sender as FrameworkElement);
             _nonDraggedElements = _rowTracker.Values.Where(v => v != _draggedElement).ToList();

@@ -104,8 +104,8 @@ namespace NORROVIO.ScoreCenter.Controls
 				return; //nothing else to do
 			}
 
-			// With zero rows no new grid is built, so the dispatched step below re-shows whatever
-			// grid was built last (or null).
+			// With zero rows no grid is built, and the dispatched step below shows none.
+			this.grid = null;
 			if (feed.Rows.Count > 0)
 			{
 				//this is the container of our table
@@ -337,7 +337,8 @@ namespace NORROVIO.ScoreCenter.Controls
 			// Unsubscribing first makes this run once per update; Rendering fires every frame
 			// otherwise.
 			CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
-			grid.FadeIn();
+			if (grid != null)
+				grid.FadeIn();
 			//remove the spinner
 			this.loadingIndicator.IsRunning = false;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -122,8 +123,7 @@ namespace NORROVIO.ScoreCenter.Controls
 		public void UpdateData(TrackerFeed feed)
 		{
 			// A null feed clears the header and detaches the list source, then shows the spinner.
-			// A later non-null feed does not set ItemsSource again here; only OnApplyTemplate
-			// does.
+			// A later non-null feed sets ItemsSource again.
 			if (feed == null)
 			{
 				root.Content = null;
@@ -139,10 +139,9 @@ namespace NORROVIO.ScoreCenter.Controls
 			};
 
 			var rowIndex = 0;
-			// Column count is taken from the first row of the first group, so a feed with no
-			// groups or an empty first group throws here, even though the panel rows below would
-			// need neither.
-			var columnCount = feed.RowGroups[0].Header.Rows[0].Columns.Count;
+			// Column count is taken from the first header row of the groups; a feed with none
+			// gives the panel rows a single column.
+			var columnCount = feed.RowGroups.SelectMany(rg => rg.Header.Rows).Select(r => r.Columns.Count).DefaultIfEmpty(1).First();
 			foreach (TrackerPanelRow row in feed.Panel.Rows)
 			{
 				if (row.Columns.Any(c => !string.IsNullOrEmpty(c.Text)))
@@ -159,6 +158,7 @@ namespace NORROVIO.ScoreCenter.Controls
 			}
 
 			MergeDraftRounds(feed.RowGroups);
+			list.ItemsSource = _draftRounds;
 
 			// The grid is swapped in on a later dispatcher pass. The fade and the hiding of the
 			// loading indicator wait until a frame has rendered, so the spinner stays up until the
@@ -299,7 +299,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
 		private DataTemplate CreateItemTemplate(TrackerFeed feed)
 		{
-			var firstRow = feed.RowGroups[0].Header.Rows[0];
+			var firstRow = feed.RowGroups.SelectMany(g => g.Header.Rows).First();
 			var columnCount = firstRow.Columns.Count;
 
 			var maxWidths = new int[columnCount];
@@ -343,7 +343,8 @@ namespace NORROVIO.ScoreCenter.Controls
 				// Doubled braces are needed because AppendFormat would otherwise treat the binding
 				// braces as format items. Only Column0 to Column6 exist on ColumnCollection, so
 				// any index above 6 binds to nothing.
-				xaml.AppendFormat("<TextBlock Text=\"{{Binding Column{0}.Text}}\" Style=\"{{StaticResource NORROVIOTextSmallStyle}}\" Width=\"{1}\" Grid.Column=\"{0}\" ",
+				// The width is written with a '.' decimal point, as XAML reads it in any culture.
+				xaml.AppendFormat(CultureInfo.InvariantCulture, "<TextBlock Text=\"{{Binding Column{0}.Text}}\" Style=\"{{StaticResource NORROVIOTextSmallStyle}}\" Width=\"{1}\" Grid.Column=\"{0}\" ",
 					i, (maxWidths[i] * gridUnitWidth) + MinimumColumnSpace);
 				if (i == 0)
 				{

@@ -836,7 +836,7 @@ namespace NORROVIO.ScoreCenter.Views
                 NavigationService.Navigate(
                     new Uri( string.Format( "/Views/Login.xaml?title={0}&uri={1}",
                                             StringLibrary.LabelMyNORROVIO,
-                                            Uri.EscapeUriString( ShellViewModel.Instance.ShellFeed.Feeds.LoginFeed.OriginalString ) ),
+                                            Uri.EscapeDataString( ShellViewModel.Instance.ShellFeed.Feeds.LoginFeed.OriginalString ) ),
                              UriKind.Relative ) );
             }
         }

@@ -85,10 +85,10 @@ namespace NORROVIO.ScoreCenter.Views
         private void OnForwardOutStoryboardCompleted(object sender, EventArgs e)
         {
             this._transition.Completed -= OnForwardOutStoryboardCompleted;
-            // The login page gets its title escaped as a data string and its address built from
-            // the feed's base URL plus the relative path stored from the clicked cell.
+            // The login page gets its title and its address escaped as data strings, the address
+            // built from the feed's base URL plus the relative path stored from the clicked cell.
             this.NavigationService.Navigate(new Uri(string.Format("/Views/Login.xaml?title={0}&uri={1}", 
-                Uri.EscapeDataString(_loginTitle), Uri.EscapeUriString(ShellViewModel.Instance.Settings.SettingsFeed.SettingsScreenFeed.BaseURL + this._loginUrl)), 
+                Uri.EscapeDataString(_loginTitle), Uri.EscapeDataString(ShellViewModel.Instance.Settings.SettingsFeed.SettingsScreenFeed.BaseURL + this._loginUrl)), 
                                                                                                                         UriKind.Relative));
         }
 
@@ -308,6 +308,9 @@ namespace NORROVIO.ScoreCenter.Views
         private void toggle_Loaded(object sender, RoutedEventArgs e)
         {
             var toggleSwitch = sender as ToggleSwitch;
+            // Attached on the first load only: a toggle in a pivot item loads again each time its
+            // item is shown.
+            toggleSwitch.Loaded -= toggle_Loaded;
             toggleSwitch.Checked += toggle_Checked;
             toggleSwitch.Unchecked += toggle_Unchecked;
         }
@@ -456,7 +459,7 @@ namespace NORROVIO.ScoreCenter.Views
 
         private void OpenWebView(ContentsItem ci)
         {
-            var url = ci.OnSelected.StartsWith("http://") ? ci.OnSelected : ShellViewModel.Instance.Settings.SettingsFeed.SettingsScreenFeed.BaseURL + ci.OnSelected;
+            var url = ci.OnSelected.StartsWith("http://") || ci.OnSelected.StartsWith("https://") ? ci.OnSelected : ShellViewModel.Instance.Settings.SettingsFeed.SettingsScreenFeed.BaseURL + ci.OnSelected;
             Uri address;
 
             //  Bail out if there is a web task already open or if the URL is invalid

@@ -113,12 +113,15 @@ namespace ScoreCenter.Tests
             }
         }
 
-        // My Teams' Login link opens the same sign-in page.
+        // My Teams' Login link opens the same sign-in page, from the login feed's whole address.
         [Fact]
         public void MyTeamsLoginLinkOpensSignIn()
         {
-            using (var phone = new Phone())
+            using (var phone = new Phone(Phone.NewServer("shell.json", s => s.Replace("/mobile/apps/sc/login\"", "/mobile/apps/sc/login?from=home&v=2\""))))
+            {
                 Assert.Contains("My NORROVIO\nUsername", phone.Do("tap Tap to dismiss", "tap Log in"));
+                Assert.Single(phone.Sent("/login?from=home&v=2&ticks="));
+            }
         }
 
         // The crash-report cell posts what is stored (the start-up prompt has already taken a
