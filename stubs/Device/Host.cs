@@ -41,6 +41,9 @@ namespace Device
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
             Microsoft.Phone.Info.DeviceExtendedProperties.Set("DeviceUniqueId", Encoding.ASCII.GetBytes("device-0001"));
+            // The phone lets the app have its six connections at once; .NET's default of two per
+            // host would queue the rest in arrival order, ahead of the app's own priorities.
+            System.Net.ServicePointManager.DefaultConnectionLimit = NORROVIO.ScoreCenter.Services.WebRequestQueue.PhoneMaxConnections;
             Microsoft.Phone.Tasks.Launched.Shown += what =>
             {
                 // The launched task takes the screen; the user then comes back to the page.
