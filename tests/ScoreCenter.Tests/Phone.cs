@@ -21,7 +21,14 @@ namespace ScoreCenter.Tests
         private readonly dynamic _host;
         private readonly bool _ownServer;
 
-        static Phone() { WebRequest.DefaultWebProxy = new FlowingProxy(); }
+        static Phone()
+        {
+            WebRequest.DefaultWebProxy = new FlowingProxy();
+            // The apps of a run share this process's thread pool, where each had its own on the
+            // phone: threads enough that one app's callbacks never wait for another's.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), io);
+        }
 
         public FeedServer Server { get; }
 
@@ -62,8 +69,9 @@ namespace ScoreCenter.Tests
                 File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
             var path = Path.Combine(data, file);
             var text = File.ReadAllText(path);
-            Assert.NotEqual(text, edit(text));
-            File.WriteAllText(path, edit(text));
+            var edited = edit(text);
+            Assert.NotEqual(text, edited);
+            File.WriteAllText(path, edited);
             return NewServer(data);
         }
 
