@@ -175,7 +175,7 @@ namespace NORROVIO.ScoreCenter
             {
                 Interval = UpdateInterval.EveryHour,
                 Recurrence = UpdateRecurrence.Onetime,
-                RemoteImageUri = new Uri("http://tiles.example/TestScheduleTile.png")
+                RemoteImageUri = new Uri(Constants.ScheduledTileUrl)
             };
             schedule.Start();
         }

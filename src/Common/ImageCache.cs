@@ -87,7 +87,7 @@ namespace NORROVIO.ScoreCenter.Common
                 // The cached file name is the hash of the whole URL, so two URLs that differ only
                 // in query string are cached separately; a null stream means nothing is cached
                 // under that name yet.
-                using (Stream cachedImage = IsolatedStorageFile.GetUserStoreForApplication().ReadStream("Images", filename))
+                using (Stream cachedImage = IsolatedStorageFile.GetUserStoreForApplication().ReadStream(Constants.ImageDir, filename))
                 {
                     if (cachedImage == null)
                     {
@@ -107,7 +107,7 @@ namespace NORROVIO.ScoreCenter.Common
                             
                             // The stream is saved before it is decoded into the bitmap, so a later
                             // offline load finds the file even if the bitmap fails to open.
-                            IsolatedStorageFile.GetUserStoreForApplication().SaveStream("Images", filename, imageStream);
+                            IsolatedStorageFile.GetUserStoreForApplication().SaveStream(Constants.ImageDir, filename, imageStream);
                             // Saving read the stream to its end; the bitmap reads it again from the start.
                             imageStream.Seek(0, SeekOrigin.Begin);
 

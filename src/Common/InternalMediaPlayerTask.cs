@@ -120,14 +120,14 @@ namespace NORROVIO.ScoreCenter.Common
 
             var grid = new Grid
             {
-                Background = Application.Current.Resources["NORROVIOBackgroundBrush"] as Brush
+                Background = Application.Current.Resources[Constants.BackgroundBrush] as Brush
             };
 
-            var foregroundBrush = Application.Current.Resources["NORROVIOForegroundBrush"] as Brush;
+            var foregroundBrush = Application.Current.Resources[Constants.ForegroundBrush] as Brush;
 
             _progressBar = new ProgressBar
             {
-                Style = Application.Current.Resources["PerformanceProgressBar"] as Style,
+                Style = Application.Current.Resources[Constants.PerformanceProgressBarStyle] as Style,
                 Foreground = foregroundBrush,
                 Background = foregroundBrush,
                 Visibility = Visibility.Collapsed

@@ -189,8 +189,8 @@ namespace NORROVIO.ScoreCenter.Common
             _border = new Border();
             _grid = new Grid();
             _progressBar = new ProgressBar();
-            _progressBar.Style = Application.Current.Resources["PerformanceProgressBar"] as Style;
-            Brush backgroundBrush = Application.Current.Resources["NORROVIOBackgroundBrush"] as Brush;
+            _progressBar.Style = Application.Current.Resources[Constants.PerformanceProgressBarStyle] as Style;
+            Brush backgroundBrush = Application.Current.Resources[Constants.BackgroundBrush] as Brush;
             _progressBar.Foreground = backgroundBrush;
             _progressBar.Background = backgroundBrush;
             _progressBar.Visibility = Visibility.Collapsed;

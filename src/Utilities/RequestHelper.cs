@@ -26,7 +26,7 @@ namespace NORROVIO.ScoreCenter.Utilities
             _headers.Add("Device-Locale", culture.Length > 1 ? culture[culture.Length - 1] : string.Empty);
             _headers.Add("Device-Language", CultureInfo.CurrentCulture.Name.Split('-')[0]);
             _headers.Add("Device-SecondsFromGMT", TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalSeconds.ToString());
-            _headers.Add("User-Agent", "IEMobile/7.0");
+            _headers.Add("User-Agent", Constants.UserAgent);
         }
 
         public static Dictionary<string, string> Headers
