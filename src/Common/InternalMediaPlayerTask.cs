@@ -16,8 +16,8 @@ namespace NORROVIO.ScoreCenter.Common
     /// </summary>
     public class InternalMediaPlayerTask
     {
-        public static EventHandler InternalWebBrowserOpened;
-        public static EventHandler InternalWebBrowserClosed;
+        public static EventHandler InternalMediaPlayerOpened;
+        public static EventHandler InternalMediaPlayerClosed;
 
         private PerformancePopup _popup;
         private Border _border = null;
@@ -62,7 +62,7 @@ namespace NORROVIO.ScoreCenter.Common
             // the popup has been opened.
             ApplicationExtensions.InvokeOnCompositionTargetRendering(() => transition.Begin());
 
-            SafeRaise.Raise(InternalWebBrowserOpened, null);
+            SafeRaise.Raise(InternalMediaPlayerOpened, null);
         }
 
         private void ClosePopup()
@@ -110,7 +110,7 @@ namespace NORROVIO.ScoreCenter.Common
                 _popup = null;
             }
 
-            SafeRaise.Raise(InternalWebBrowserClosed, null);
+            SafeRaise.Raise(InternalMediaPlayerClosed, null);
         }
 
         private void BuildPopup()
