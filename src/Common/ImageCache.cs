@@ -81,8 +81,7 @@ namespace NORROVIO.ScoreCenter.Common
 
             try
             {
-                string urlHash = url.GetHash();
-                string filename = urlHash;
+                string filename = url.GetHash();
 
                 // The cached file name is the hash of the whole URL, so two URLs that differ only
                 // in query string are cached separately; a null stream means nothing is cached
@@ -204,12 +203,12 @@ namespace NORROVIO.ScoreCenter.Common
 
         static void DoFailedCallback(Image image)
         {
-            Action<Image> opened = GetOnImageFailed(image);
-            if (opened != null)
+            Action<Image> failed = GetOnImageFailed(image);
+            if (failed != null)
             {
                 try
                 {
-                    opened(image);
+                    failed(image);
                 }
                 catch (Exception)
                 {

@@ -38,7 +38,7 @@ namespace NORROVIO.ScoreCenter.Services
             this.Priority = priority;
             this.Timeout = timeout;
             // The callback is stored only; it is up to the queue to invoke it with the response.
-            this.OnRequestCompleted = callback; ;
+            this.OnRequestCompleted = callback;
             this.Request.Method = method;
             this.Headers = headers;
             if (headers != null)

@@ -34,8 +34,7 @@ namespace NORROVIO.ScoreCenter.Common.Extensions
                     using (IsolatedStorageFileStream fileStream = userFile.OpenFile(filename, FileMode.Open, FileAccess.Read))
                     using (BinaryReader reader = new BinaryReader(fileStream))
                     {
-                        T obj = reader.ReadGeneric<T>();
-                        return obj;
+                        return reader.ReadGeneric<T>();
                     }
                 }
             }

@@ -28,8 +28,7 @@ namespace NORROVIO.ScoreCenter.Common.Extensions
             byte[] bytes = Encoding.Unicode.GetBytes(uri.OriginalString);
             SHA1 sha = new SHA1Managed();
             byte[] hash = sha.ComputeHash(bytes);
-            string sb = BitConverter.ToString(hash);
-            return sb.Replace("-", string.Empty);
+            return BitConverter.ToString(hash).Replace("-", string.Empty);
         }
     }
 }
