@@ -288,36 +288,21 @@ namespace NORROVIO.ScoreCenter.Services
                                                                                                      new MemoryStream(buffer);
 
                                                                                                  //Queue up the response callbacks in free threadpool threads.
-                                                                                                 ThreadPool
-                                                                                                     .QueueUserWorkItem((state) =>
-                                                                                                                            {
-                                                                                                                                // Close connection
-                                                                                                                                webStream.
-                                                                                                                                    Dispose();
-                                                                                                                                activeQueueRequest
-                                                                                                                                    .
-                                                                                                                                    QueueRequest
-                                                                                                                                    .
-                                                                                                                                    OnRequestCompleted
-                                                                                                                                    (new QueueResponse
-                                                                                                                                         (webRequest
-                                                                                                                                              .
-                                                                                                                                              RequestUri,
-                                                                                                                                          memStream
-                                                                                                                                          ,
-                                                                                                                                          response
-                                                                                                                                              .
-                                                                                                                                              ContentType,
-                                                                                                                                          status))
-                                                                                                                                ;
-                                                                                                                            });
+                                                                                                 ThreadPool.QueueUserWorkItem((state) =>
+                                                                                                                              {
+                                                                                                                                  // Close connection
+                                                                                                                                  webStream.Dispose();
+                                                                                                                                  activeQueueRequest.QueueRequest.OnRequestCompleted
+                                                                                                                                      (new QueueResponse
+                                                                                                                                           (webRequest.RequestUri, memStream,
+                                                                                                                                            response.ContentType, status));
+                                                                                                                              });
                                                                                              }, null);
                         }
                     }
                 }
-                catch (WebException ex)
+                catch (WebException we)
                 {
-                    WebException we = ex;
                     // Errors are not reported for requests cancelled by Dispose.
                     if (!activeQueueRequest.SuppressErrors)
                     {
