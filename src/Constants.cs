@@ -60,8 +60,8 @@ namespace NORROVIO.ScoreCenter
         {
             // This relies on the name keeping the "Name, Version=..." layout; any other shape
             // throws while Constants is being initialized.
-            string assembly = Assembly.GetExecutingAssembly().FullName.Split(',')[1].Trim();
-            AppVersion = assembly.Split('=')[1];
+            string version = Assembly.GetExecutingAssembly().FullName.Split(',')[1].Trim();
+            AppVersion = version.Split('=')[1];
             AppBundleVersion = "0.0";
         }
     }

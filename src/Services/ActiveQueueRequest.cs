@@ -20,7 +20,7 @@ namespace NORROVIO.ScoreCenter.Services
         public bool SuppressErrors { get; set; }
 
         /// <summary>
-        /// Gets / sets the date / time the current operation started.
+        /// Gets / sets the date / time by which the current operation times out.
         /// </summary>
         public DateTime ExpectedEndTime { get; set; }
 

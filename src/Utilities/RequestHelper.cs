@@ -45,8 +45,8 @@ namespace NORROVIO.ScoreCenter.Utilities
 
             if (myDeviceID != null)
             {               
-                string hash = BitConverter.ToString(myDeviceID);
-                return hash.Replace("-", string.Empty);                
+                string hex = BitConverter.ToString(myDeviceID);
+                return hex.Replace("-", string.Empty);                
             }
 
             return string.Empty;
