@@ -76,7 +76,7 @@ namespace NORROVIO.ScoreCenter.Models
     {
       // Starts at -1 so an event without "chicletType" in the JSON keeps a value no real type is
       // assumed to use.
-      ChicletType = -1;
+      ChicletType = Constants.NoChicletSpecified;
       // Created here because LeaderboardConverter adds rows to the existing list and does not
       // build one of its own.
       Leaderboard = new List<List<object>>();

@@ -186,7 +186,7 @@ namespace NORROVIO.ScoreCenter.Models
             {
                 // Every college sport in NCAASports shares the single "ncaa" logo folder, and any
                 // other sport uses its own abbreviation.
-                string sport = Constants.NCAASports.Contains(SportAbbrev) ? "ncaa" : SportAbbrev;
+                string sport = Constants.NCAASports.Contains(SportAbbrev) ? Constants.SportNCAA : SportAbbrev;
                 // DefaultAssetUri is a format string with slot {0} for the sport and {1} for the
                 // logo name. A result that is not absolute throws.
                 return new Uri(string.Format(ViewModels.ShellViewModel.Instance.DefaultAssetUri, sport, LogoName), UriKind.Absolute);

@@ -61,7 +61,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
 
         public void Load(bool performStartupCheck)
         {
-            var shellFeed = IsolatedStorageFile.GetUserStoreForApplication().ReadFromIsoStorage<ShellFeed>("shell.feed");
+            var shellFeed = IsolatedStorageFile.GetUserStoreForApplication().ReadFromIsoStorage<ShellFeed>(Constants.IsoStorageFileName);
             // When nothing was saved, the read gives a feed whose Screen is null rather than a
             // null feed; that case goes straight to the network.
             if (shellFeed.Screen == null) // No shell feed in storage
@@ -72,7 +72,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
             {
                 if (performStartupCheck) // startupCheck and use what is on disk if it fails, or a check if it succeeds.
                 {
-                    WebRequestService.Current.QueueHighPriorityRequest(new Uri("http://m.scores.example/mobile/apps/sc/startupCheckURL"), RequestHelper.Headers,
+                    WebRequestService.Current.QueueHighPriorityRequest(new Uri(Constants.StartupCheckUri), RequestHelper.Headers,
                         response =>
                         {
                             try
@@ -85,7 +85,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
                                     // does not repeat on the next start.
                                     if (check.ChicletCacheVersionDateTime > App.Settings.LastCurrentChicletCacheVersion)
                                     {
-                                        IsolatedStorageFile.GetUserStoreForApplication().PurgeDirectory("Images");
+                                        IsolatedStorageFile.GetUserStoreForApplication().PurgeDirectory(Constants.ImageDir);
                                         App.Settings.LastCurrentChicletCacheVersion = check.ChicletCacheVersionDateTime;
                                     }
                                     // LastCurrentShellFeed is stored in UTC by GetShellFeed, so it
@@ -376,7 +376,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
         // async, update default view, retry on non-default view where appropriate
         private void GetShellFeed(ShellFeed savedFeed = null)
         {
-            WebRequestService.Current.QueueHighPriorityRequest(new Uri("http://m.scores.example/mobile/apps/sc/shellv2?version=2.0.0"),
+            WebRequestService.Current.QueueHighPriorityRequest(new Uri(Constants.ShellFeedUri),
                     RequestHelper.Headers,
                     response =>
                     {
@@ -388,7 +388,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
                                 OmnitureHelper.SendTrackingData(ShellFeed.Omniture); // reset tracking data
                                 // Saved in UTC; Load compares it in local time.
                                 App.Settings.LastCurrentShellFeed = DateTime.UtcNow;
-                                IsolatedStorageFile.GetUserStoreForApplication().WriteToIsoStorage("shell.feed", ShellFeed);
+                                IsolatedStorageFile.GetUserStoreForApplication().WriteToIsoStorage(Constants.IsoStorageFileName, ShellFeed);
                             }
                             else
                             {
@@ -477,7 +477,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
             // Splits on every "%@" marker, so a pattern with n markers yields n+1 literal pieces.
             // A pattern with no marker yields one piece, so no placeholders are added and the
             // pattern is appended as is.
-            var parts = pattern.Split(new[] { "%@" }, StringSplitOptions.None).ToList();
+            var parts = pattern.Split(new[] { Constants.ImageToken }, StringSplitOptions.None).ToList();
             var i = 0;
             for (int j = parts.Count, k = 0; k < j - 1; k++)
             {
