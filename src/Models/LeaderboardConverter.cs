@@ -15,7 +15,7 @@ namespace NORROVIO.ScoreCenter.Models
     {
       var leaderboard = existingValue as List<List<object>>;
 
-      bool encounteredNull = false;
+      bool previousWasEndArray = false;
 
       // The first Read moves past the outer StartArray; if the stream ends there, or the value is
       // null or an empty array, the list comes back with no rows.
@@ -32,14 +32,14 @@ namespace NORROVIO.ScoreCenter.Models
         // skipped.
         if (reader.TokenType == JsonToken.EndArray)
         {
-          if (encounteredNull)
+          if (previousWasEndArray)
             break;
 
-          encounteredNull = true;
+          previousWasEndArray = true;
         }
         else
         {
-          encounteredNull = false;
+          previousWasEndArray = false;
 
           if (reader.TokenType == JsonToken.StartArray)
             leaderboard.Add(new List<object>());

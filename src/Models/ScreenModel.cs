@@ -745,10 +745,6 @@ namespace NORROVIO.ScoreCenter.Models
         #endregion
     }
 	
-	/// <summary>
-	/// The JSON key "js" fills CssBundle and "css" fills JsBundle, so each property holds the
-	/// bundle its opposite key names. Callers have to go by the key, not by the property name.
-	/// </summary>
 	[JsonObject]
     public class CacheBundles : IBinarySerializable
     {
@@ -760,14 +756,14 @@ namespace NORROVIO.ScoreCenter.Models
         }
 
         [JsonProperty(PropertyName = "js")]
-		public Bundle CssBundle
+		public Bundle JsBundle
         {
             get;
             set;
         }
 
         [JsonProperty(PropertyName = "css")]
-		public Bundle JsBundle
+		public Bundle CssBundle
         {
             get;
             set;
@@ -778,17 +774,17 @@ namespace NORROVIO.ScoreCenter.Models
         public void Write(BinaryWriter writer)
         {
             writer.Write<ApplicationCacheBundle>(this.ApplicationCacheBundle);
-            // Binary order is CssBundle first, then JsBundle, and Read restores them in the same
-            // order, so the swapped mapping survives a round trip.
-            writer.Write<Bundle>(this.CssBundle);
+            // Binary order is JsBundle first, then CssBundle, and Read restores them in the same
+            // order.
             writer.Write<Bundle>(this.JsBundle);
+            writer.Write<Bundle>(this.CssBundle);
         }
 
         public void Read(BinaryReader reader)
         {
             this.ApplicationCacheBundle = reader.ReadGeneric<ApplicationCacheBundle>();
-            this.CssBundle = reader.ReadGeneric<Bundle>();
             this.JsBundle = reader.ReadGeneric<Bundle>();
+            this.CssBundle = reader.ReadGeneric<Bundle>();
         }
 
         #endregion

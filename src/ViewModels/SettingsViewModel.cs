@@ -303,7 +303,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
             });
         }
 
-        public void Logout(Action<bool> onSuccess)
+        public void Logout(Action<bool> onComplete)
         {
             if (LoginFeed == null)
                 return;
@@ -335,7 +335,7 @@ namespace NORROVIO.ScoreCenter.ViewModels
                     Deployment.Current.Dispatcher.BeginInvoke(() => MessageBox.Show(StringLibrary.MessageSignOutFailed));
                 }
 
-                onSuccess(success);
+                onComplete(success);
             });
         }
 
