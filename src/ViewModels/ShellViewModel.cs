@@ -478,14 +478,12 @@ namespace NORROVIO.ScoreCenter.ViewModels
             // A pattern with no marker yields one piece, so no placeholders are added and the
             // pattern is appended as is.
             var parts = pattern.Split(new[] { Constants.ImageToken }, StringSplitOptions.None).ToList();
-            var i = 0;
             for (int j = parts.Count, k = 0; k < j - 1; k++)
             {
                 // Slots "{0}", "{1}", ... between the literal pieces; after k inserts the next gap
                 // sits at index 2k+1. Example: "a%@b%@c" becomes "a{0}b{1}c", giving
                 // "base/a{0}b{1}c" for a later string.Format call.
-                parts.Insert(2*k + 1, string.Format("{{{0}}}", i));
-                i++;
+                parts.Insert(2*k + 1, string.Format("{{{0}}}", k));
             }
 
             // Any literal "{" or "}" in the pattern is left unescaped, so the result only formats
