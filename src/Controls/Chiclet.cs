@@ -38,8 +38,8 @@ namespace NORROVIO.ScoreCenter.Controls
             border = GetTemplateChild("border") as Border;
 
             _subtleBrush = Application.Current.Resources["NORROVIOSubtleBrush"] as Brush;
-            _normalBrush = Application.Current.Resources["NORROVIOForegroundBrush"] as Brush;
-            _subtleHighlightBrush = Application.Current.Resources["SubtleHighlightBrush"] as Brush;
+            _normalBrush = Application.Current.Resources[Constants.ForegroundBrush] as Brush;
+            _subtleHighlightBrush = Application.Current.Resources[Constants.SubtleHighlightBrush] as Brush;
             _accentBrush = Application.Current.Resources["NORROVIOAccentBrush"] as Brush;
             
 
@@ -67,27 +67,27 @@ namespace NORROVIO.ScoreCenter.Controls
             {
                 // Matches are exact and case-sensitive; any other channel name falls through to
                 // plain text.
-                if (Event.Tv.Equals("NORROVIO"))
+                if (Event.Tv.Equals(Constants.TvNORROVIO))
                 {
                     tvImage.Visibility = Visibility.Visible;
                     tvImage.Source = new BitmapImage(new Uri("/Images/NORROVIO.png", UriKind.Relative));
                 }
-                else if (Event.Tv.Equals("ABC"))
+                else if (Event.Tv.Equals(Constants.TvABC))
                 {
                     tvImage.Visibility = Visibility.Visible;
                     tvImage.Source = new BitmapImage(new Uri("/Images/ABC.png", UriKind.Relative));
                 }
-                else if (Event.Tv.Equals("ESP2"))
+                else if (Event.Tv.Equals(Constants.TvESP2))
                 {
                     tvImage.Visibility = Visibility.Visible;
                     tvImage.Source = new BitmapImage(new Uri("/Images/ESP2.png", UriKind.Relative));
                 }
-                else if (Event.Tv.Equals("NORROVIO3"))
+                else if (Event.Tv.Equals(Constants.TvNORROVIO3))
                 {
                     tvImage.Visibility = Visibility.Visible;
                     tvImage.Source = new BitmapImage(new Uri("/Images/NORROVIO3.png", UriKind.Relative));
                 }
-                else if (Event.Tv.Equals("ESPU"))
+                else if (Event.Tv.Equals(Constants.TvESPU))
                 {
                     tvImage.Visibility = Visibility.Visible;
                     tvImage.Source = new BitmapImage(new Uri("/Images/ESPU.png", UriKind.Relative));

@@ -107,7 +107,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
             // Every sport listed in Constants.NCAASports shares one "ncaa" asset folder; any other
             // sport uses its own abbreviation as the folder.
-            var leaguename = Constants.NCAASports.Contains(Event.SportAbbreviation) ? "ncaa" : Event.SportAbbreviation;
+            var leaguename = Constants.NCAASports.Contains(Event.SportAbbreviation) ? Constants.SportNCAA : Event.SportAbbreviation;
 
             // Set logos
             if (!String.IsNullOrEmpty(Event.Teams[0].Logo))

@@ -118,7 +118,7 @@ namespace NORROVIO.ScoreCenter.Controls
 			_headerStyle = Application.Current.Resources["NORROVIOScoreHeaderStyle"] as Style;
 			_subHeaderStyle = Application.Current.Resources["NORROVIOScoreSubHeaderStyle"] as Style;
 			_hlbStyle = Application.Current.Resources["HyperlinkButtonBase"] as Style;
-			_headerBrush = Application.Current.Resources["SubtleHighlightBrush"] as Brush;
+			_headerBrush = Application.Current.Resources[Constants.SubtleHighlightBrush] as Brush;
 
 			_templateApplied = true;
 
@@ -403,7 +403,7 @@ namespace NORROVIO.ScoreCenter.Controls
 			}
 
 			// -1 from the feed means "use the type set on this control".
-			if (chicletType == -1)
+			if (chicletType == Constants.NoChicletSpecified)
 			{
 				chicletType = ChicletType;
 			}
@@ -450,7 +450,7 @@ namespace NORROVIO.ScoreCenter.Controls
 			// Each "%@" in the mask becomes a numbered format slot. For example, "a%@b%@c" splits
 			// into [a, b, c], gets "{0}" inserted at index 1 and "{1}" at index 3, and joins to
 			// "a{0}b{1}c". A mask with no "%@" comes back unchanged.
-			var sections = pattern.Split(new[] {"%@"}, StringSplitOptions.None).ToList();
+			var sections = pattern.Split(new[] {Constants.ImageToken}, StringSplitOptions.None).ToList();
 			int tokenNumber = 0;
 
 			// max is taken before inserting, so the loop runs once per separator even as the list

@@ -89,8 +89,8 @@ namespace NORROVIO.ScoreCenter.Controls
             LayoutRoot = GetTemplateChild(RootElement) as Grid;
 
             _transparentBrush = new SolidColorBrush(Colors.Transparent);
-            _foregroundBrush = Application.Current.Resources["NORROVIOForegroundBrush"] as Brush;
-            _backgroundBrush = Application.Current.Resources["NORROVIOBackgroundBrush"] as Brush;
+            _foregroundBrush = Application.Current.Resources[Constants.ForegroundBrush] as Brush;
+            _backgroundBrush = Application.Current.Resources[Constants.BackgroundBrush] as Brush;
             _textStyle = Application.Current.Resources["NORROVIOTextTitle2Style"] as Style;
 
             _templateApplied = true;

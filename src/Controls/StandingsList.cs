@@ -159,7 +159,7 @@ namespace NORROVIO.ScoreCenter.Controls
 						if (!string.IsNullOrEmpty(row.BackgroundColor))
 						{
 							superHeaderRect = new Rectangle();
-							superHeaderRect.Fill = Application.Current.Resources["SubtleHighlightBrush"] as Brush;
+							superHeaderRect.Fill = Application.Current.Resources[Constants.SubtleHighlightBrush] as Brush;
 							// The negative side margins let the band reach 12 pixels past the grid
 							// on each side.
 							superHeaderRect.Margin = negativeMargin;

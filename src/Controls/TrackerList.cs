@@ -272,7 +272,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
 				if (!string.IsNullOrEmpty(logo))
 				{
-					var sport = Constants.NCAASports.Contains(Sport) ? "ncaa" : Sport;
+					var sport = Constants.NCAASports.Contains(Sport) ? Constants.SportNCAA : Sport;
 					var image = new Image
 					{
 						Height = 32,
