@@ -65,7 +65,7 @@ namespace NORROVIO.ScoreCenter.Views
 		{
             InitializeComponent();
 
-            _foregroundBrush = Application.Current.Resources["NORROVIOForegroundBrush"] as Brush;
+            _foregroundBrush = Application.Current.Resources[Constants.ForegroundBrush] as Brush;
         }
 
         private void OnLoaded( object sender, RoutedEventArgs e )
@@ -175,7 +175,7 @@ namespace NORROVIO.ScoreCenter.Views
 
             // Check to see if we're navigating away from the page to an external source. If so,
             // pause the refresh.
-            if( e.Uri != null && !e.Uri.OriginalString.Equals( "app://external/" ) )
+            if( e.Uri != null && !e.Uri.OriginalString.Equals( Constants.ExternalUri ) )
             {
                 // Read back in OnNavigatedTo and OnLoaded to decide whether to hide the page and
                 // play the backward-in turnstile before resuming.
@@ -401,13 +401,13 @@ namespace NORROVIO.ScoreCenter.Views
 
             if( _selectedCard.Card.NativeView != null )
             {
-                Application.Current.SetResourceBrushColor( "SubHeaderBrush", ShellViewModel.Instance.SelectedCard.Card.NativeView.SubheaderColor );
-                Application.Current.SetResourceBrushColor( "HeaderBrush", ShellViewModel.Instance.SelectedCard.Card.NativeView.HeaderColor );
-                Application.Current.SetResourceBrushColor( "HighlightBrush", ShellViewModel.Instance.SelectedCard.Card.NativeView.HighlightColor );
+                Application.Current.SetResourceBrushColor( Constants.SubHeaderBrush, ShellViewModel.Instance.SelectedCard.Card.NativeView.SubheaderColor );
+                Application.Current.SetResourceBrushColor( Constants.HeaderBrush, ShellViewModel.Instance.SelectedCard.Card.NativeView.HeaderColor );
+                Application.Current.SetResourceBrushColor( Constants.HighlightBrush, ShellViewModel.Instance.SelectedCard.Card.NativeView.HighlightColor );
                 // Same highlight color with an extra "66" argument, used for the subtle highlight
                 // brush.
-                Application.Current.SetResourceBrushColor( "SubtleHighlightBrush", ShellViewModel.Instance.SelectedCard.Card.NativeView.HighlightColor, "66" );
-                Application.Current.SetResourceBrushColor( "CardBrush", ShellViewModel.Instance.SelectedCard.Card.NativeView.CardBackgroundColor );
+                Application.Current.SetResourceBrushColor( Constants.SubtleHighlightBrush, ShellViewModel.Instance.SelectedCard.Card.NativeView.HighlightColor, "66" );
+                Application.Current.SetResourceBrushColor( Constants.CardBrush, ShellViewModel.Instance.SelectedCard.Card.NativeView.CardBackgroundColor );
 
                 LayoutRoot.SetBackgroundColor( ShellViewModel.Instance.SelectedCard.Card.NativeView.CardBackgroundColor );
 
@@ -415,7 +415,7 @@ namespace NORROVIO.ScoreCenter.Views
             }
             else
             {
-                Application.Current.SetResourceBrushColor( "SubHeaderBrush", (string)null );
+                Application.Current.SetResourceBrushColor( Constants.SubHeaderBrush, (string)null );
 
                 // The My Teams card without a native view shows login and add-teams links instead
                 // of a web page.
@@ -499,12 +499,12 @@ namespace NORROVIO.ScoreCenter.Views
         {
             if( string.IsNullOrEmpty( _selectedCard.Card.CardBackgroundColor ) )
             {
-                Application.Current.SetResourceBrushColor( "CardBrush", "#000000" );
+                Application.Current.SetResourceBrushColor( Constants.CardBrush, "#000000" );
                 LayoutRoot.SetBackgroundColor( Colors.Black );
             }
             else
             {
-                Application.Current.SetResourceBrushColor( "CardBrush", _selectedCard.Card.CardBackgroundColor );
+                Application.Current.SetResourceBrushColor( Constants.CardBrush, _selectedCard.Card.CardBackgroundColor );
                 LayoutRoot.SetBackgroundColor( _selectedCard.Card.CardBackgroundColor );
             }
 

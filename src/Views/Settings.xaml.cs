@@ -120,7 +120,7 @@ namespace NORROVIO.ScoreCenter.Views
 
             // Leaving for the external address means the app itself was left, so the next load
             // plays the forward-in animation instead of backward-in.
-            if (e.Uri != null && !e.Uri.OriginalString.Equals("app://external/"))
+            if (e.Uri != null && !e.Uri.OriginalString.Equals(Constants.ExternalUri))
                 this.State[NeedsBackwardInAnimationKey] = bool.TrueString;
             else
                 this.State[NeedsBackwardInAnimationKey] = bool.FalseString;
