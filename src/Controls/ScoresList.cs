@@ -185,9 +185,9 @@ namespace NORROVIO.ScoreCenter.Controls
 			grid = new Grid { Width = ListWidth, Margin = new Thickness(-VerticalMargin, 0, -VerticalMargin, 0) };
 			// Each tile column is (456 - 12) / 2 = 222 pixels, with a 12-pixel gutter column
 			// between them. Full-width items span all three columns.
-			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength((double)(ListWidth - 12) / 2, GridUnitType.Pixel) });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength((double)(ListWidth - VerticalMargin) / 2, GridUnitType.Pixel) });
 			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(VerticalMargin, GridUnitType.Pixel) });
-			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength((double)(ListWidth - 12) / 2, GridUnitType.Pixel) });
+			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength((double)(ListWidth - VerticalMargin) / 2, GridUnitType.Pixel) });
 
 			foreach (EventDate ed in scoreFeed.Dates)
 			{
@@ -451,15 +451,13 @@ namespace NORROVIO.ScoreCenter.Controls
 			// into [a, b, c], gets "{0}" inserted at index 1 and "{1}" at index 3, and joins to
 			// "a{0}b{1}c". A mask with no "%@" comes back unchanged.
 			var sections = pattern.Split(new[] {Constants.ImageToken}, StringSplitOptions.None).ToList();
-			int tokenNumber = 0;
 
 			// max is taken before inserting, so the loop runs once per separator even as the list
 			// grows. Placeholders go at odd indexes because every earlier insert shifts the later
 			// sections by one.
 			for (int i = 0, max = sections.Count; i < max - 1; i++)
 			{
-				sections.Insert((2*i) + 1, string.Format("{{{0}}}", tokenNumber));
-				tokenNumber++;
+				sections.Insert((2*i) + 1, string.Format("{{{0}}}", i));
 			}
 
 			return string.Join(string.Empty, sections.ToArray());

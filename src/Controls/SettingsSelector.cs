@@ -566,10 +566,10 @@ namespace NORROVIO.ScoreCenter.Controls
         private void ContentsItemSelected(object sender, EventArgs e)
         {
             var item = ((ContentsItemViewModel)sender).ContentsItem;
-            // An item with cell type 0 is classified by the screen type of the currently loaded
+            // An item of unknown cell type is classified by the screen type of the currently loaded
             // branch feed.
             if (item.CellTypeEnum == CellType.Leaf ||
-                (item.CellTypeEnum == 0 && ShellViewModel.Instance.Settings.BranchFeed.SettingsScreenFeed.ScreenType == "leaf"))
+                (item.CellTypeEnum == CellType.Unknown && ShellViewModel.Instance.Settings.BranchFeed.SettingsScreenFeed.ScreenType == "leaf"))
             {
                 // leaf node, show confirm dialog
                 var result = MessageBox.Show(string.Empty, string.Format(StringLibrary.MessageConfirmAdd, item.TitleLine1), MessageBoxButton.OKCancel);
@@ -583,7 +583,7 @@ namespace NORROVIO.ScoreCenter.Controls
                 }
             }
             else if (item.CellTypeEnum == CellType.Branch ||
-                     (item.CellTypeEnum == 0 && ShellViewModel.Instance.Settings.BranchFeed.SettingsScreenFeed.ScreenType == "branch"))
+                     (item.CellTypeEnum == CellType.Unknown && ShellViewModel.Instance.Settings.BranchFeed.SettingsScreenFeed.ScreenType == "branch"))
             {
                 // branch node, continuum to next set of settings data
                 // recreate settings item collection without the selected item

@@ -156,9 +156,8 @@ namespace NORROVIO.ScoreCenter.Controls
             // Tag carries the item, so GetOrderedList can read the order back from the elements.
             contents.Tag = item;
             contents.Margin = new Thickness(0, 0, 0, 0);
-            // These column widths match TextWidth and GripWidth.
-            contents.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(382) });
-            contents.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(86) });
+            contents.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(TextWidth) });
+            contents.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(GripWidth) });
             contents.RenderTransform = new TranslateTransform();
             // Rotation centre at the left edge; the Z offset is animated on this projection.
             contents.Projection = new PlaneProjection { CenterOfRotationX = 0 };

@@ -135,7 +135,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
 			var g = new Grid
 			{
-				Width = 432
+				Width = GridWidth
 			};
 
 			var rowIndex = 0;
