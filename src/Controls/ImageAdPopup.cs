@@ -23,11 +23,11 @@ namespace NORROVIO.ScoreCenter.Controls
         HyperlinkButton _hyperlinkButton;
 
         /// <summary>
-        /// The Source of the _image
+        /// The Source of the image
         /// </summary>
         public string Source { get; set; }
         /// <summary>
-        /// Invoked when the _image is selected.
+        /// Invoked when the image is selected.
         /// </summary>
         public RoutedEventHandler Click;
         /// <summary>
@@ -77,13 +77,13 @@ namespace NORROVIO.ScoreCenter.Controls
             _hyperlinkButton.Click += new RoutedEventHandler(_hyperlinkButton_Click);
             // The image is sized to the current host content size, not to the static values
             // captured when the class loaded.
-            Image _image = new Image
+            Image image = new Image
             {
                 Width = Application.Current.Host.Content.ActualWidth,
                 Height = Application.Current.Host.Content.ActualHeight,
                 Source = new BitmapImage(new System.Uri(this.Source))
             };
-            _hyperlinkButton.Content = _image;
+            _hyperlinkButton.Content = image;
             _popup.Child = _hyperlinkButton;
         }
         void AttachToPageEvents()

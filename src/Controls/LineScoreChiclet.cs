@@ -75,7 +75,7 @@ namespace NORROVIO.ScoreCenter.Controls
                     {
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(35) });
 
-                        var img = new TextBlock
+                        var txtPlayer = new TextBlock
                         {
                             Style = _rowStyle,
                             Margin = new Thickness(0)
@@ -91,17 +91,17 @@ namespace NORROVIO.ScoreCenter.Controls
                             Grid.SetRow(image, row);
                             Grid.SetColumn(image, 0);
                             grid.Children.Add(image);
-                            img.Margin = new Thickness(32, 0, 0, 0);
+                            txtPlayer.Margin = new Thickness(32, 0, 0, 0);
                         }
 
                         // A seed of zero or less is treated as unseeded, so no seed is appended to
                         // the name.
-                        img.Text = player.Seed > 0 ? string.Format("{0} ({1})", player.Name, player.Seed) : player.Name;
+                        txtPlayer.Text = player.Seed > 0 ? string.Format("{0} ({1})", player.Name, player.Seed) : player.Name;
 
 
-                        Grid.SetRow(img, row);
-                        Grid.SetColumn(img, 0);
-                        grid.Children.Add(img);
+                        Grid.SetRow(txtPlayer, row);
+                        Grid.SetColumn(txtPlayer, 0);
+                        grid.Children.Add(txtPlayer);
 
                         row++;
                     }

@@ -252,8 +252,8 @@ namespace NORROVIO.ScoreCenter.Controls
             foreach (var element in _nonDraggedElements)
             {
                 var elementTransform = element.TransformToVisual(LayoutRoot);
-                var screenCenter = elementTransform.Transform(new Point(0, 0));
-                var bottom = element.ActualHeight + screenCenter.Y;
+                var topLeft = elementTransform.Transform(new Point(0, 0));
+                var bottom = element.ActualHeight + topLeft.Y;
                 // Each other row is pulled a tenth of its distance toward the vertical middle. In
                 // a 720 px root, a row whose bottom is at 144 gets (360 - 144) / 10 = 21.6 px
                 // downward.

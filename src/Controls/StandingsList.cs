@@ -135,7 +135,7 @@ namespace NORROVIO.ScoreCenter.Controls
 
 				int currentRow = 0;
 				int currentColumn = 0;
-				int colspan;
+				int columnCount;
 
 				// A feed of one row with one cell is a message rather than a table, shown as a
 				// single title.
@@ -151,7 +151,7 @@ namespace NORROVIO.ScoreCenter.Controls
 				{
 					foreach (StandingsRow row in feed.Rows)
 					{
-						colspan = GetColumnCount(row);
+						columnCount = GetColumnCount(row);
 
 						// Any row with a background colour is treated as a header; the colour
 						// value itself is not used, and the fill always comes from
@@ -190,7 +190,7 @@ namespace NORROVIO.ScoreCenter.Controls
 							}
 
 							this.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(height) });
-							Grid.SetColumnSpan(superHeaderRect, colspan);
+							Grid.SetColumnSpan(superHeaderRect, columnCount);
 							Grid.SetRow(superHeaderRect, currentRow);
 							this.grid.Children.Add(superHeaderRect);
 							isHeader = true;
@@ -229,7 +229,7 @@ namespace NORROVIO.ScoreCenter.Controls
 							{
 								textBlock.Margin = (isHeader ? firstColumnHeaderMargin : firstColumnMargin);
 							}
-							else if (currentColumn == colspan - 1)
+							else if (currentColumn == columnCount - 1)
 							{
 								textBlock.Margin = (isHeader ? lastColumnHeaderMargin : lastColumnMargin);
 							}
