@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -27,39 +26,10 @@ namespace NORROVIO.ScoreCenter.Controls
 
         private const string LoadingIndicatorElement = "LoadingIndicator";
         private const string ListElement = "list";
-        private EventHandler refreshNeeded;
         private ListBox list;
         private LoadingIndicator loadingIndicator;
 
-        public event EventHandler RefreshNeeded
-        {
-            add
-            {
-                // Lock-free add: the combined delegate is stored only if the field still holds the
-                // value it was built from, otherwise the loop retries with the newer value.
-                var eventHandler = refreshNeeded;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    var value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref refreshNeeded, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            remove
-            {
-                var eventHandler = refreshNeeded;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    var value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref refreshNeeded, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler RefreshNeeded;
 
         public VideoFeed Data
         {
@@ -104,33 +74,32 @@ namespace NORROVIO.ScoreCenter.Controls
 
         private void loadingIndicator_Tap(object sender, EventArgs e)
         {
-            if (refreshNeeded != null)
+            if (RefreshNeeded != null)
             {
-                refreshNeeded(this, EventArgs.Empty);
+                RefreshNeeded(this, EventArgs.Empty);
             }
         }
 
         private void list_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            Video video;
-            video = list.SelectedItem as Video;
+            Video video = list.SelectedItem as Video;
             if (video == null)
                 return;
             // Clearing the selection means tapping the same clip again raises SelectionChanged
             // once more; the null check above ignores the event this clear raises.
             list.SelectedItem = null;
-            InternalMediaPlayerTask ms = new InternalMediaPlayerTask { URL = video.VideoUrl };
-            ms.Show();
+            InternalMediaPlayerTask player = new InternalMediaPlayerTask { URL = video.VideoUrl };
+            player.Show();
         }
 
         private static void OnDataChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            VideoList header = d as VideoList;
+            VideoList videoList = d as VideoList;
             // Before the template is applied there is no list to fill; OnApplyTemplate picks up
             // the current Data instead.
-            if (header._templateApplied)
+            if (videoList._templateApplied)
             {
-                header.UpdateData(e.NewValue as VideoFeed);
+                videoList.UpdateData(e.NewValue as VideoFeed);
             }
         }
 
@@ -145,13 +114,13 @@ namespace NORROVIO.ScoreCenter.Controls
             }
             // Deferred to the dispatcher so the items source is set on the UI thread after the
             // current work finishes.
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 list.ItemsSource = feed.Videos;
                 // The fade-in waits for the next rendered frame, so the indicator keeps running
                 // until the list has been drawn.
                 CompositionTarget.Rendering += CompositionTarget_Rendering;
-            }));
+            });
         }
 
         private static void OnErrorMessageChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
