@@ -53,13 +53,13 @@ namespace NORROVIO.ScoreCenter.Views
             // selects the backward-in animation when returning from another page inside the app.
             if (this.State.ContainsKey(NeedsBackwardInAnimationKey) && bool.Parse(this.State[NeedsBackwardInAnimationKey].ToString()))
             {
-                var storyboard = new BetterTurnstileTransition
+                var turnstile = new BetterTurnstileTransition
                 {
                     
                     Mode = TurnstileTransitionMode.BackwardIn
                 };
 
-                _transition = storyboard.GetTransition(LayoutRoot);
+                _transition = turnstile.GetTransition(LayoutRoot);
                 _transition.Completed += OnBackwardInStoryboardCompleted;
 
                 // Begin is deferred through the dispatcher so the transition starts after the
@@ -69,13 +69,13 @@ namespace NORROVIO.ScoreCenter.Views
 
             else
             {
-                var storyboard = new BetterTurnstileTransition
+                var turnstile = new BetterTurnstileTransition
                 {
                     
                     Mode = TurnstileTransitionMode.ForwardIn
                 };
 
-                _transition = storyboard.GetTransition(LayoutRoot);
+                _transition = turnstile.GetTransition(LayoutRoot);
                 _transition.Completed += OnForwardInStoryboardCompleted;
 
                 this.Dispatcher.BeginInvoke(() => this._transition.Begin());
@@ -146,10 +146,10 @@ namespace NORROVIO.ScoreCenter.Views
 
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "SettingsFeed")
+            if (e.PropertyName == SettingsViewModel.SettingsFeedPropertyName)
                 this.CreateSettingsUI();
 
-            else if (e.PropertyName == "SettingsError" && !string.IsNullOrEmpty(ShellViewModel.Instance.Settings.SettingsError))
+            else if (e.PropertyName == SettingsViewModel.SettingsErrorPropertyName && !string.IsNullOrEmpty(ShellViewModel.Instance.Settings.SettingsError))
             {
                 // An error clears all built controls and shows the message on the indicator;
                 // tapping the indicator retries the load.
@@ -200,11 +200,11 @@ namespace NORROVIO.ScoreCenter.Views
                 if (!this._isNavigating)
                 {
                     this._isNavigating = true;
-                    var storyboard = new BetterTurnstileTransition
+                    var turnstile = new BetterTurnstileTransition
                     {
                         Mode = TurnstileTransitionMode.BackwardOut
                     };
-                    this._transition = storyboard.GetTransition(LayoutRoot);
+                    this._transition = turnstile.GetTransition(LayoutRoot);
                     this._transition.Completed += OnBackwardOutStoryboardCompleted;
 
                     this.Dispatcher.BeginInvoke(() => this._transition.Begin());
@@ -229,9 +229,9 @@ namespace NORROVIO.ScoreCenter.Views
                     // A section with a Toggle list is rendered as a Pivot whose items hold nested
                     // sections; otherwise it is a flat section. Empty sections yield null and are
                     // skipped.
-                    var outPut = section.Toggle != null ? this.CreatePivot(section) : this.CreateSection(section);
-                    if (outPut != null)
-                        this.DynamicRoot.Children.Add(outPut);
+                    var output = section.Toggle != null ? this.CreatePivot(section) : this.CreateSection(section);
+                    if (output != null)
+                        this.DynamicRoot.Children.Add(output);
                 }
             }
             else
@@ -361,18 +361,18 @@ namespace NORROVIO.ScoreCenter.Views
 
         private UIElement CreatePivotItem(ToggleItem toggleItem)
         {
-            var pivot = new PivotItem { Header = toggleItem.Text };
+            var pivotItem = new PivotItem { Header = toggleItem.Text };
 
-            var layOut = new StackPanel();
-            foreach (var scetion in toggleItem.Sections)
+            var layout = new StackPanel();
+            foreach (var section in toggleItem.Sections)
             {
-                var sectionUi = this.CreateSection(scetion);
+                var sectionUi = this.CreateSection(section);
                 if (sectionUi != null)
-                    layOut.Children.Add(sectionUi);
+                    layout.Children.Add(sectionUi);
             }
-            pivot.Content = layOut;
+            pivotItem.Content = layout;
 
-            return pivot;
+            return pivotItem;
         }
 
         private void ResetUI()
@@ -511,12 +511,12 @@ namespace NORROVIO.ScoreCenter.Views
             // Set before the animation so a back press during the forward-out transition does not
             // start a second transition.
             this._isNavigating = true;
-            var storyboard = new BetterTurnstileTransition
+            var turnstile = new BetterTurnstileTransition
             {
                 
                 Mode = TurnstileTransitionMode.ForwardOut
             };
-            this._transition = storyboard.GetTransition(LayoutRoot);
+            this._transition = turnstile.GetTransition(LayoutRoot);
             this._transition.Completed += OnForwardOutStoryboardCompleted;
 
             this.Dispatcher.BeginInvoke(() => this._transition.Begin());
