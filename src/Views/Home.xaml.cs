@@ -144,7 +144,7 @@ namespace NORROVIO.ScoreCenter.Views
         {
             switch( e.PropertyName )
             {
-                case "ShellFeed":
+                case ShellViewModel.ShellFeedPropertyName:
                     {
                         // A new shell feed makes every cached pivot stale, so all three caches are
                         // dropped together to keep them consistent.
@@ -154,12 +154,12 @@ namespace NORROVIO.ScoreCenter.Views
                         break;
                     }
 
-                case "SelectedCard":
+                case ShellViewModel.SelectedCardPropertyName:
                     {
                         LoadCard();
                         break;
                     }
-                case "StartupError":
+                case ShellViewModel.StartupErrorPropertyName:
                     {
                         startupError.Visibility = Visibility.Visible;
                         break;

@@ -109,11 +109,11 @@ namespace NORROVIO.ScoreCenter.Views
         /// <param name="e">Args related to the event</param>
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "LoginFeed")
+            if (e.PropertyName == SettingsViewModel.LoginFeedPropertyName)
             {
                 InitializeUI();
             }
-            else if(e.PropertyName == "LoginFeedError" && !string.IsNullOrEmpty(ShellViewModel.Instance.Settings.LoginFeedError))
+            else if(e.PropertyName == SettingsViewModel.LoginFeedErrorPropertyName && !string.IsNullOrEmpty(ShellViewModel.Instance.Settings.LoginFeedError))
             {
                 LoadingIndicator.IsRunning = true;
                 LoadingIndicator.ErrorMessage = ShellViewModel.Instance.Settings.LoginFeedError;
