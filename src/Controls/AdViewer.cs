@@ -130,7 +130,7 @@ namespace NORROVIO.ScoreCenter.Controls
             _currentAdFailed = true;
             // Ad failures may arrive on a background callback, so the state change is marshalled
             // to the UI dispatcher.
-            DispatcherExtensions.BeginInvokeIf(Deployment.Current.Dispatcher, () => VisualStateManager.GoToState(this, HiddenStateName, true));
+            Deployment.Current.Dispatcher.BeginInvokeIf(() => VisualStateManager.GoToState(this, HiddenStateName, true));
         }
     }
 }

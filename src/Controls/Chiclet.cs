@@ -178,7 +178,7 @@ namespace NORROVIO.ScoreCenter.Controls
         /// </summary>
         protected Image GetWinnerImage()
         {
-            Image image = new Image 
+            return new Image 
             {
                 Height = 13,
                 Width = 7,
@@ -188,7 +188,6 @@ namespace NORROVIO.ScoreCenter.Controls
                 Margin = new Thickness(0,11,0,0),
                 Source = new BitmapImage(new Uri("/Images/WinnerArrow.png", UriKind.Relative))
             };
-            return image;
         }
 
     }
