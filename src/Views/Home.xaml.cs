@@ -136,7 +136,7 @@ namespace NORROVIO.ScoreCenter.Views
 
         private void ResetState()
         {
-            Application.Current.SetBackgroundColor( (string)null );
+            Application.Current.SetBackgroundColor( null );
             Resume( false );
         }
 
@@ -415,7 +415,7 @@ namespace NORROVIO.ScoreCenter.Views
             }
             else
             {
-                Application.Current.SetResourceBrushColor( Constants.SubHeaderBrush, (string)null );
+                Application.Current.SetResourceBrushColor( Constants.SubHeaderBrush, null );
 
                 // The My Teams card without a native view shows login and add-teams links instead
                 // of a web page.
