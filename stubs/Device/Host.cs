@@ -391,16 +391,14 @@ namespace Device
 
         private static bool Same(string a, string b) { return a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase); }
 
-        /// <summary>The element and its ancestors; a tap stops at one that takes no hits.</summary>
+        /// <summary>The element and its ancestors; none of them takes a tap when one takes no hits.</summary>
         private static IEnumerable<UIElement> Ancestors(UIElement e)
         {
             var hit = e as PivotHeaderHit;
-            if (hit != null) { yield return hit; yield return hit.Pivot; yield break; }
-            for (var x = e; x != null; x = x.VisualParent)
-            {
-                if (!x.IsHitTestVisible) yield break;
-                yield return x;
-            }
+            if (hit != null) return Ancestors(hit.Pivot).Any() ? new UIElement[] { hit, hit.Pivot } : new UIElement[0];
+            var chain = new List<UIElement>();
+            for (var x = e; x != null; x = x.VisualParent) chain.Add(x);
+            return chain.All(x => x.IsHitTestVisible) ? chain : new List<UIElement>();
         }
 
         private static IEnumerable<UIElement> Descendants(UIElement e)
